@@ -1,0 +1,95 @@
+using Microsoft.Win32;
+using System;
+
+namespace PluginAPI
+{
+    /// <summary>
+    /// Reads and writes DWORD values under HKLM in the 64-bit view, so a 32-bit process is not
+    /// redirected to WOW6432Node. Failures are logged and swallowed.
+    /// </summary>
+    public class RegistryCustom
+    {
+        /// <summary>
+        /// 指定注册表项写值
+        /// </summary>
+        public static void SetLocalMachineRegValue(string path, string property, int value)
+        {
+
+            try
+            {
+                string strPath = path;
+                string strProperty = property;
+                var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+
+                using (var key = localKey.OpenSubKey(strPath, true))
+                {
+                    if (key != null)
+                    {
+                        // An int is stored as REG_DWORD.
+                        key.SetValue(strProperty, value);
+                    }
+                    else
+                    {
+                        //建立一个项
+                        localKey.CreateSubKey(strPath);
+                        using (var newkey = localKey.OpenSubKey(strPath, true))
+                        {
+                            newkey.SetValue(strProperty, value);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// 读取注册表项
+        /// </summary>
+        public static int GetLocalMachineRegValue(string path, string property)
+        {
+            // -1 is returned when the key or value is missing or any step throws, so a stored -1
+            // looks the same as absence.
+            int localReadValue = -1;
+
+
+            try
+            {
+                string strPath = path;
+                string strProperty = property;
+                var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+
+                // Opening writable needs write access even for a read. A denied open throws, and
+                // the method returns -1.
+                using (var key = localKey.OpenSubKey(strPath, true))
+                {
+                    // A value stored as anything but REG_DWORD fails the int cast, which the catch
+                    // turns into -1.
+                    if (key != null)
+                    {
+                        //读写子项
+                        localReadValue = (int)key.GetValue(strProperty, localReadValue);
+                    }
+                    else
+                    {
+                        using (var newkey = localKey.OpenSubKey(strPath, false))
+                        {
+                            if (newkey != null)
+                            {
+                                localReadValue = (int)key.GetValue(strProperty, localReadValue);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Error(ex);
+
+            }
+            return localReadValue;
+        }
+    }
+}
