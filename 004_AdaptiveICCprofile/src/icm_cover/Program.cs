@@ -268,9 +268,9 @@ namespace icm_cover
                 string CurrentDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"configs\ColorManager";
                 System.IO.Directory.CreateDirectory(CurrentDir);//如果de不存在他會去創一個新的
                 string filename = CurrentDir + @"\sRGB_110.icm";
-                // This is the folder path, not the file path, so File.Exists is false for it and
-                // the attribute toggling below does not run.
-                string ReadDataPath = Path.GetDirectoryName(filename);
+                // The profile file itself: an existing profile is made writable before the write
+                // and read-only again after it.
+                string ReadDataPath = filename;
 
 
                 if (File.Exists(ReadDataPath))//🔓
