@@ -116,9 +116,9 @@ namespace VoiceRecoding
                 return true;
             }
 
-            // Directory.GetFiles is given the sample's full path, so a path that is a file or
-            // absent throws out of this method, not into the per-file catch.
-            foreach (var file in Directory.GetFiles(_fullfileName))
+            // Every file in the sample folder is removed; a missing folder throws out of this
+            // method, not into the per-file catch.
+            foreach (var file in Directory.GetFiles(_dir))
             {
                 try
                 {
