@@ -131,8 +131,14 @@ namespace PluginAPI
             return rate;
         }
 
+        /// <summary>
+        /// Centres the window in the primary screen's work area.
+        /// </summary>
         public static void SetWindowLocationInScreen(Window parentWindow)
         {
+            var workArea = SystemParameters.WorkArea;
+            parentWindow.Left = workArea.Left + (workArea.Width - parentWindow.ActualWidth) / 2;
+            parentWindow.Top = workArea.Top + (workArea.Height - parentWindow.ActualHeight) / 2;
         }
     }
 }
