@@ -1,13 +1,16 @@
 namespace PelviDex.Models
 {
     /// <summary>
-    /// NotSupport is also set when the registry status value reads 0.
+    /// Numbered as the registry's presence status value, so the value casts to this enum: 0 not
+    /// supported, 1 locking, 3 back, 4 left.
     /// </summary>
     public enum HPDServiceStatusType
     {
+        UnKnown = -1,
         NotSupport = 0,
-        PresentDetect = 1,
-        LeaveDetect = 2,
+        LockScreen = 1,
+        PresentDetect = 3,
+        LeaveDetect = 4,
     }
 
     /// <summary>
