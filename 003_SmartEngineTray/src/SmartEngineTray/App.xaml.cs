@@ -305,7 +305,7 @@ namespace SmartEngineTray
 			}
 		}
 
-		private System.DateTime GetInstallTime()
+		internal static System.DateTime GetInstallTime()
 		{
 			System.DateTime value = System.DateTime.Now;
 			try
@@ -338,6 +338,9 @@ namespace SmartEngineTray
 
 		private void CreateHostMonitor()
 		{
+			timer111 = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+			timer111.Tick += Timer111_Tick;
+			timer111.Start();
 		}
 
 		private string GetCmdLine(int pID)
@@ -480,6 +483,7 @@ namespace SmartEngineTray
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
 			bool ret;
+			CallEvent(e.Args);
 			try
 			{
 				LogHelper.InitLogWithName("SmartEngineTray");
@@ -521,6 +525,7 @@ namespace SmartEngineTray
 
 					LogHelper.InitLogWithName("SmartEngineTray");
 					LogHelper.WriteLog("init SmartEngineTray logfile successs");
+					InitialNotifyIcon(true);
 					InitialMsgList();
 
 					AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;//解决托盘卡死
@@ -589,6 +594,7 @@ namespace SmartEngineTray
 					LogHelper.WriteLog("Receive msg , to show tray.");
 					return;
 				}
+				notifyIcon.Visible = true;
 			}
 			else if (msg.Msgcategory == "Tray")
 			{
@@ -991,6 +997,7 @@ namespace SmartEngineTray
 			{
 				notifyIcon.MouseClick -= notifyIcon_MouseClick;
 				notifyIcon.MouseClick += notifyIcon_MouseClick;
+				notifyIcon.Visible = showTray;
 			}
 		}
 

@@ -118,9 +118,10 @@ namespace SmartEngineTray.Views
         {
             rorataStory.Begin();
 
-            // Every 2 s this creates the named mutex "SmartAssist" and checks whether this call
-            // created it. The loop only ends once the name already exists. If it never appears,
-            // only a "stop" WM_COPYDATA message can close the splash.
+            // Every 2 s this creates the named mutex "SmartAssist", checks whether this call
+            // created it and releases it at once, so the tray never holds the name. The loop only
+            // ends once the name already exists. If it never appears, only a "stop" WM_COPYDATA
+            // message can close the splash.
             t_task = new Task(() =>
             {
                 // SmartEngine版本服务启动要大于2s
@@ -128,7 +129,7 @@ namespace SmartEngineTray.Views
                  do
                 {
                     Thread.Sleep(2000);
-                     new Mutex(true, "SmartAssist", out creat);
+                     new Mutex(true, "SmartAssist", out creat).Dispose();
                 } while (creat);
 
                 LaunchingViewClose();

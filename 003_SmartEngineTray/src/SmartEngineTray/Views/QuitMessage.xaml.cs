@@ -54,8 +54,8 @@ namespace SmartEngineTray.Views
         }
 
         /// <summary>
-        /// Both buttons are wired here. The steps run in order on the UI thread: hide, remove the
-        /// tray, send "closeHome", then pause 300 ms. Only after that does the process end with
+        /// The confirm button is wired here. The steps run in order on the UI thread: hide, remove
+        /// the tray, send "closeHome", then pause 300 ms. Only after that does the process end with
         /// exit code -1.
         /// </summary>
         private void sure_Click(object sender, RoutedEventArgs e)

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using PluginAPI;
 using SmartEngineTray.Helpers;
-using SmartEngineTray.Service.Sigar.Outputs;
 using System;
 using System.Text;
 using System.Windows;

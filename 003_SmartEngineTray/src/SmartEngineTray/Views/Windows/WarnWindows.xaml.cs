@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using PluginAPI;
 using SmartEngineTray.Helpers;
-using SmartEngineTray.Message;
 using System;
 using System.Windows;
 using System.Windows.Input;
