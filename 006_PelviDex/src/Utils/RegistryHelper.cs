@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using PluginAPI;
 using System;
 using System.Runtime.InteropServices;
 
@@ -58,10 +59,7 @@ namespace PelviDex.Utils
 
         public static void WriteRegStatus(string name, string text)
         {
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(RegPath_VideoPauseStatus))
-            {
-                key.SetValue(name, text, RegistryValueKind.String);
-            }
+            RegeditHelper.SetLocalMachineRegValue64(RegPath_VideoPauseStatus, name, text, RegistryValueKind.String);
         }
 
         /// <summary>
