@@ -165,6 +165,7 @@ namespace VoiceRecoding
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -298,6 +299,7 @@ namespace VoiceRecoding
             // The previous sample is deleted before the writer opens the same path, so each
             // recording starts from an empty file.
             DeleteRecordFile();
+            _manualResetEvent.Reset();
             _writer = new WaveFileWriter(_savefilepath, _capture.WaveFormat);
             _capture.DataAvailable += RecordAudio_DataAvailable;
             _capture.RecordingStopped += Capture_RecordingStopped;
@@ -319,8 +321,9 @@ namespace VoiceRecoding
             try
             {
                 _capture?.StopRecording();
-                // Blocks until Capture_RecordingStopped sets the event; that handler runs on the
-                // capture thread, so the writer is flushed and closed before the duration is read.
+                // Blocks until Capture_RecordingStopped sets the event, even when that handler ran
+                // first on the capture thread, so the writer is flushed and closed before the
+                // duration is read.
                 if (_capture != null)
                     _manualResetEvent.WaitOne();
             }
@@ -332,14 +335,13 @@ namespace VoiceRecoding
 
         public bool GetMicrophoneMuteStatus()
         {
-            var enumerator = new MMDeviceEnumerator();
-            var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia);
-            bool result = device.AudioEndpointVolume.Mute;
-            // The device and the enumerator are disposed on every call, so each check queries the
-            // current default endpoint.
-            device.Dispose();
-            enumerator.Dispose();
-            return result;
+            // The device and the enumerator are disposed on every call, a failing one included, so
+            // each check queries the current default endpoint.
+            using (var enumerator = new MMDeviceEnumerator())
+            using (var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia))
+            {
+                return device.AudioEndpointVolume.Mute;
+            }
         }
 
         public int PlayWave()
@@ -358,8 +360,8 @@ namespace VoiceRecoding
 
         public void PlayWaveFromPosition(int seconds)
         {
-            // Needs a prior PlayWave; without a reader and output it throws, which
-            // SetPlayVoiceIdProgress swallows while still returning true.
+            // Needs a prior PlayWave; without a reader and output it throws, and
+            // SetPlayVoiceIdProgress returns false.
             _waveOut.Stop();
             // The position is whole seconds from the start of the sample.
             _reader.CurrentTime = new TimeSpan(0, 0, seconds);
@@ -402,10 +404,9 @@ namespace VoiceRecoding
                 _writer?.Dispose();
                 _writer = null;
 
-                // Set then Reset releases the thread waiting now, but a wait that starts after the
-                // Reset blocks until the next stop.
+                // The event stays set until the next BeginRecord, so a wait that starts after this
+                // handler ran returns at once.
                 _manualResetEvent.Set();
-                _manualResetEvent.Reset();
             }
             catch (Exception)
             {

@@ -27,7 +27,7 @@ namespace CppCLRWrap
         /// Caps how far the hill's top may move in from its edge, in device-independent units; it
         /// is also the divisor of HillRate, so it must not be zero.
         /// </summary>
-        public static DependencyProperty HillHeightProperty = DependencyProperty.Register("HillHight", typeof(int), typeof(BeZier), new PropertyMetadata(40));
+        public static DependencyProperty HillHeightProperty = DependencyProperty.Register("HillHeight", typeof(int), typeof(BeZier), new PropertyMetadata(40));
        
 
         public System.Windows.Shapes.Path curPath;
@@ -136,7 +136,7 @@ namespace CppCLRWrap
                             righttop.Y = Math.Max(HEIGHT - MAX_HEIGHT, (DELT_Y / SCALE_SHARP_X) + HEIGHT); //这里表示最高高度
                             // Sideways the top follows the pointer a tenth as fast, centred on the
                             // middle of the edge.
-                            double DELT_X = newpoint.X - (WIDTH);
+                            double DELT_X = newpoint.X - (WIDTH * 0.5);
                             righttop.X = DELT_X / SCALE_SHARP_Y + WIDTH * 0.5;
                         }
                         double H = HEIGHT - righttop.Y; //向上隆
@@ -155,7 +155,7 @@ namespace CppCLRWrap
                             // The base is at Y 0 here, so the height is the scaled pointer Y
                             // itself, capped at HillHeight.
                             righttop.Y = Math.Min(MAX_HEIGHT, (newpoint.Y) / SCALE_SHARP_X);
-                            double DELT_X = newpoint.X - (WIDTH);
+                            double DELT_X = newpoint.X - (WIDTH * 0.5);
                             righttop.X = DELT_X / SCALE_SHARP_Y + WIDTH * 0.5;
                         }
                         HillRate = righttop.Y / MAX_HEIGHT;
@@ -173,7 +173,7 @@ namespace CppCLRWrap
                             // The base is at X 0 here, so the height is the scaled pointer X,
                             // capped at HillHeight.
                             righttop.X = Math.Min(MAX_HEIGHT, newpoint.X  / SCALE_SHARP_X);
-                            double DELT_Y = newpoint.Y - (HEIGHT);
+                            double DELT_Y = newpoint.Y - (HEIGHT * 0.5);
                             righttop.Y = DELT_Y / SCALE_SHARP_Y + HEIGHT * 0.5;
                         }
                         HillRate = righttop.X / MAX_HEIGHT;
@@ -192,7 +192,7 @@ namespace CppCLRWrap
                             // Mirrors the Down case on the X axis: the top may come in no further
                             // than HillHeight from the right edge.
                             righttop.X = Math.Max(WIDTH - MAX_HEIGHT, (DELT_X / SCALE_SHARP_X) + WIDTH); //这里表示最高高度
-                            double DELT_Y = newpoint.Y - (HEIGHT);
+                            double DELT_Y = newpoint.Y - (HEIGHT * 0.5);
                             righttop.Y = DELT_Y / SCALE_SHARP_Y + HEIGHT * 0.5;
                         }
                         double W = WIDTH - righttop.X; //向上隆

@@ -37,7 +37,7 @@ namespace CppCLRWrap
         /// Value is a percentage from 0 at the bottom to 100 at the top; the default 90 puts the
         /// handle near the top.
         /// </summary>
-        public static DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(int), typeof(VTrack),new PropertyMetadata(90));
+        public static DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(int), typeof(VTrack),new FrameworkPropertyMetadata(90, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public int Value
         {

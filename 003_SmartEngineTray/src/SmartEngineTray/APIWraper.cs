@@ -26,6 +26,9 @@ namespace SmartEngineTray
 
         [DllImport("User32.dll", EntryPoint = "GetDesktopWindow")]
         public static extern IntPtr GetDesktopWindow();
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        public static extern bool DeleteObject(IntPtr hObject);
         #endregion
 
 
@@ -254,10 +257,10 @@ namespace SmartEngineTray
 
         public struct RECT
         {
-            public uint Left;
-            public uint Top;
-            public uint Right;
-            public uint Bottom;
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
         }
     }
 }

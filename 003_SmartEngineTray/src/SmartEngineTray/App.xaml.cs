@@ -39,7 +39,7 @@ namespace SmartEngineTray
 		private APSwitchMsgWindow aPSwitchMsgWindow;
 
 		[System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-		public static extern int SetProcessWorkingSetSize(int hProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+		public static extern int SetProcessWorkingSetSize(IntPtr hProcess, IntPtr dwMinimumWorkingSetSize, IntPtr dwMaximumWorkingSetSize);
 
 		public static bool IsRunAsAdmin()
 		{
@@ -275,10 +275,11 @@ namespace SmartEngineTray
 				eShowHome = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.AutoReset, "SmartEngineTrayStartUI");
 			}
 
-			// Same single-shot pattern: only the first SmartEngineTrayStartUI signal is acted on.
+			// Unlike the uninstall watcher, this one keeps waiting, so every SmartEngineTrayStartUI
+			// signal is acted on.
 			System.Threading.Thread unInstallThrad = new System.Threading.Thread(() =>
 			{
-				if (eShowHome.WaitOne())
+				while (eShowHome.WaitOne())
 				{
 					LogHelper.WriteLog("show home");
 					MakeSureServiceExit();//确保服务启动
@@ -381,8 +382,8 @@ namespace SmartEngineTray
 			// status counts consecutive ticks that saw a matching timeout process; a tick without
 			// one resets it to 0.
 			status++;
-			// Ticks 1 to 60 kill the host processes; tick 61 resets the counter and the cycle
-			// starts again.
+			// Ticks 1 to 60 kill the host processes, tick 55 also asks for the plugin capability,
+			// and tick 61 resets the counter and the cycle starts again.
 			if (status > 0 && status <= 60)
 			{
 				try
@@ -415,7 +416,7 @@ namespace SmartEngineTray
 					LogHelper.WriteLog("kill host error." + ex.Message);
 				}
 			}
-			else if (status == 55)
+			if (status == 55)
 			{
 				GetPluginCapability();
 			}
@@ -932,6 +933,7 @@ namespace SmartEngineTray
 
 			if (image == null)
 				return new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Image", "tray_auto.ico"));
+			using (image)
 			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
 			{
 				using (System.IO.MemoryStream iconstream = new System.IO.MemoryStream())
@@ -1191,7 +1193,7 @@ namespace SmartEngineTray
 				GC.Collect();
 				// Passing -1 for both sizes asks Windows to trim the working set as far as
 				// possible.
-				SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle.ToInt32(), -1, -1);
+				SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
 			}
 			catch (Exception ex)
 			{

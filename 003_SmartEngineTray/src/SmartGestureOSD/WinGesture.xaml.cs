@@ -362,9 +362,10 @@ namespace SmartGestureOSD
             {
                 // Builds 22000 and above count as Windows 11. A missing key, a missing value or
                 // non-numeric text lands in the catch and yields false.
-                result = int.Parse((string)Registry.LocalMachine
-                    .OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion")
-                    .GetValue("CurrentBuild")) >= 22000;
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion"))
+                {
+                    result = int.Parse((string)key.GetValue("CurrentBuild")) >= 22000;
+                }
             }
             catch (Exception ex)
             {

@@ -110,7 +110,7 @@ namespace SmartEngineTray.Views
             try
             {
                 // Commands starting with "sr_" are drawn by srOsdView. The fade storyboards are
-                // not started for them, so hiding is left to that control.
+                // stopped and not started for them, so hiding is left to that control.
                 if (cmdSource.StartsWith("sr_"))
                 {
                     OSD_View.Visibility = Visibility.Collapsed;
@@ -129,6 +129,10 @@ namespace SmartEngineTray.Views
 
                     srOsdView.InitOSDSetting(cmdSource, pos, isShowWing);
                     srOsdView.ShowInOSD();
+
+                    this.fadeIn?.Stop();
+                    this.spreadwings?.Stop();
+                    this.fadeOut?.Stop();
 
                     this.Show();
                 }

@@ -45,10 +45,20 @@ namespace SmartEngineTray.Views
             }
         }
 
+        /// <summary>
+        /// One quit dialog at a time: it is hidden when it loses focus and shown again on the next
+        /// click, and a new one is made only after cancel closed it.
+        /// </summary>
+        private QuitMessage quitMessage;
+
         private void quit_Click(object sender, RoutedEventArgs e)
         {
-            var win = new QuitMessage();
-            win.ShowMessage();
+            if (quitMessage == null)
+            {
+                quitMessage = new QuitMessage();
+                quitMessage.Closed += (s, args) => quitMessage = null;
+            }
+            quitMessage.ShowMessage();
         }
 
         /// <summary>

@@ -143,11 +143,18 @@ namespace SmartEngineTray.Views.GPUWindows
                                 // out, because the icon comes from that file.
                                 if (lstApp.App.Contains((int)i.ProcessId) && File.Exists(i.ExecutablePath))
                                 {
-                                    ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                        System.Drawing.Icon.ExtractAssociatedIcon(i.ExecutablePath).ToBitmap().GetHbitmap(),
-                                        IntPtr.Zero,
-                                        Int32Rect.Empty,
-                                        BitmapSizeOptions.FromEmptyOptions());
+                                    ImageSource imageSource;
+                                    using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(i.ExecutablePath))
+                                    using (var bitmap = icon.ToBitmap())
+                                    {
+                                        IntPtr hBitmap = bitmap.GetHbitmap();
+                                        imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                            hBitmap,
+                                            IntPtr.Zero,
+                                            Int32Rect.Empty,
+                                            BitmapSizeOptions.FromEmptyOptions());
+                                        APIWraper.DeleteObject(hBitmap);
+                                    }
                                     // GetProcessById throws if the process has exited since the
                                     // query; the catch below then ends the whole update part way
                                     // through.
@@ -212,11 +219,18 @@ namespace SmartEngineTray.Views.GPUWindows
                                 {
                                     if (lstApp.App.Contains((int)i.ProcessId) && File.Exists(i.ExecutablePath))
                                     {
-                                        ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                            System.Drawing.Icon.ExtractAssociatedIcon(i.ExecutablePath).ToBitmap().GetHbitmap(),
-                                            IntPtr.Zero,
-                                            Int32Rect.Empty,
-                                            BitmapSizeOptions.FromEmptyOptions());
+                                        ImageSource imageSource;
+                                        using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(i.ExecutablePath))
+                                        using (var bitmap = icon.ToBitmap())
+                                        {
+                                            IntPtr hBitmap = bitmap.GetHbitmap();
+                                            imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                hBitmap,
+                                                IntPtr.Zero,
+                                                Int32Rect.Empty,
+                                                BitmapSizeOptions.FromEmptyOptions());
+                                            APIWraper.DeleteObject(hBitmap);
+                                        }
                                         lst_process.Add(Process.GetProcessById((int)i.ProcessId));
                                         listBox.Items.Add(set_list_item(imageSource, i.Name));
                                     }
