@@ -108,6 +108,30 @@ namespace Tests
         }
 
         [Fact]
+        public void EdidBlockReadsTheBaseAndExtensionBlocks()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".edid");
+            var edid = new byte[256];
+            SrgbEdid.CopyTo(edid, 0);
+            edid[128] = 0x02;
+            File.WriteAllBytes(file, edid);
+            Environment.SetEnvironmentVariable("WMI_MONITOR_EDID", file);
+
+            byte[,] blocks = new EDID_READ2().EdidBlock();
+
+            Assert.Equal(SrgbEdid[10], blocks[0, 10]);
+            Assert.Equal(0x02, blocks[1, 0]);
+        }
+
+        [Fact]
+        public void OutOfGamutChannelEncodesAsZero()
+        {
+            var rgb = new XYZ_RGB { X = -0.5, Y = 0.5, Z = 1, XR11 = 1, XR22 = 1, XR33 = 1, gamma = 2.2 };
+
+            Assert.Equal(0, rgb.IGR());
+        }
+
+        [Fact]
         public void NegativeXyzValueRoundTrips()
         {
             byte[] template = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configs", "ColorManager", "template.icm"));

@@ -28,9 +28,8 @@ namespace Adaptive_ICC_profile
                         outPar = mo.InvokeMethod("WmiGetMonitorRawEEdidV1Block", inPar, null);
                         Console.Out.WriteLine("Returned a block of type {0}, having a content of type {1} ", outPar["BlockType"], outPar["BlockContent"].GetType());
                         byte[] by = (byte[])outPar["BlockContent"];
-                        // Assumes BlockContent holds at least 256 bytes; a shorter array throws
-                        // and is swallowed by the catch.
-                        for (int j = 0; j < 256; j++)
+                        // BlockContent holds the block's 128 bytes, which fill the start of row i.
+                        for (int j = 0; j < by.Length; j++)
                         {
                             EDIDsegment[i, j] = by[j];
                         }

@@ -48,8 +48,8 @@ namespace Adaptive_ICC_profile
                         // fraction in 1/256 and 1/65536 steps.
                         b[TagOffset()[i] + j * 4 + 8] = (byte)(XYZ[Corlor, j] / 256);
                         b[TagOffset()[i] + j * 4 + 9] = (byte)(XYZ[Corlor, j] % 256);
-                        b[TagOffset()[i] + j * 4 + 10] = (byte)(XYZ[Corlor, j] * 256 % 65536);
-                        b[TagOffset()[i] + j * 4 + 11] = (byte)(XYZ[Corlor, j] * 65536 % 16777216);
+                        b[TagOffset()[i] + j * 4 + 10] = (byte)(XYZ[Corlor, j] * 256 % 256);
+                        b[TagOffset()[i] + j * 4 + 11] = (byte)(XYZ[Corlor, j] * 65536 % 256);
                     }
                 }
                 if (Corlor >= 5 && Corlor < 8)
@@ -171,16 +171,16 @@ namespace Adaptive_ICC_profile
         public double CB() { return XR31 * X + XR32 * Y + XR33 * Z; }
         public double IGR()
         {
-            // Gamma-encodes the channel to 0–255. The checks keep the result in that range, but a
-            // negative channel gives NaN from Math.Pow, and NaN passes both checks unchanged.
-            double tIGR = Math.Pow(CR(), 1 / gamma) * 255;
+            // Gamma-encodes the channel to 0–255. A negative channel, out of gamut, counts as 0,
+            // and the checks keep the result in that range.
+            double tIGR = Math.Pow(Math.Max(CR(), 0), 1 / gamma) * 255;
             if (tIGR > 255) { tIGR = 255; }
             if (tIGR < 0) { tIGR = 0; }
             return tIGR;
         }
         public double IGG()
         {
-            double tIGG = Math.Pow(CG(), 1 / gamma) * 255;
+            double tIGG = Math.Pow(Math.Max(CG(), 0), 1 / gamma) * 255;
             if (tIGG > 255) { tIGG = 255; }
             if (tIGG < 0) { tIGG = 0; }
             return tIGG;
@@ -188,7 +188,7 @@ namespace Adaptive_ICC_profile
         public double IGB()
         {
             // Blue is scaled by 254 and then 1 is added, so a blue channel of 0 gives 1, not 0.
-            double tIGB = Math.Pow(CB(), 1 / gamma) * 254 + 1;
+            double tIGB = Math.Pow(Math.Max(CB(), 0), 1 / gamma) * 254 + 1;
             if (tIGB > 255) { tIGB = 255; }
             if (tIGB < 0) { tIGB = 0; }
             return tIGB;
@@ -388,8 +388,8 @@ namespace Adaptive_ICC_profile
                         // bytes into each channel's sub-block.
                         b[TagOffset()[i] + toffset + 12] = (byte)(Gain[j] / 256);
                         b[TagOffset()[i] + toffset + 13] = (byte)(Gain[j] % 256);
-                        b[TagOffset()[i] + toffset + 14] = (byte)(Gain[j] * 256 % 65536);
-                        b[TagOffset()[i] + toffset + 15] = (byte)(Gain[j] * 65536 % 16777216);
+                        b[TagOffset()[i] + toffset + 14] = (byte)(Gain[j] * 256 % 256);
+                        b[TagOffset()[i] + toffset + 15] = (byte)(Gain[j] * 65536 % 256);
                     }
                 }
             }
