@@ -143,10 +143,10 @@ namespace PluginAPI
         [StructLayout(LayoutKind.Sequential)]
         public struct RECT
         {
-            public uint Left;
-            public uint Top;
-            public uint Right;
-            public uint Bottom;
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
         }
 
         /// <summary>

@@ -23,6 +23,7 @@ namespace PluginAPI
             // 96 DPI is 100%, so 144 DPI gives 1.5.
             double dpix = gfx1.DpiX / DpiPercent;
             double dpiy = gfx1.DpiY / DpiPercent;
+            gfx1.Dispose();
             LogHelper.WriteLog(string.Format("缩放比 dpix: {0}  dpiy: {1}", dpix, dpiy));
 
             // The smaller axis scale decides, so unequal X and Y DPI never pick the larger factor.

@@ -93,7 +93,7 @@ namespace PluginAPI
                     File.Delete(logpath);
                 }
                 // Header lines go through Info, so they are framed like any entry.
-                this.Info("******************" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "******************");
+                this.Info("******************" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "******************");
                 this.Info("*******************************************************");
 
                 errorcode = 0;
@@ -143,7 +143,7 @@ namespace PluginAPI
 
                 if (ret != 0) return ret;
 
-                logString = string.Format("{0} {1}({2})：{3}\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss fff"), filename, linenum, logString);
+                logString = string.Format("{0} {1}({2})：{3}\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"), filename, linenum, logString);
 
                 var bytes = EncryptionHelper.LogEncryptionToBytes(logString);
 
@@ -161,7 +161,7 @@ namespace PluginAPI
             }
             catch (Exception ex)
             {
-                System.IO.File.AppendAllText(logpath + 1, logString + ex.Message);
+                try { System.IO.File.AppendAllText(logpath + 1, logString + ex.Message); } catch { }
                 return -99;
             }
         }
@@ -182,9 +182,9 @@ namespace PluginAPI
 
                 var sb = new StringBuilder();
 
-                sb.Append(string.Format("{0}  {1}({2})：{3}\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss fff"), filename, linenum, ex.Message));
+                sb.Append(string.Format("{0}  {1}({2})：{3}\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"), filename, linenum, ex.Message));
 
-                sb.Append(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss fff") + "：" + ex.StackTrace + "\n");
+                sb.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff") + "：" + ex.StackTrace + "\n");
                 var bytes = EncryptionHelper.LogEncryptionToBytes(sb.ToString());
 
                 lock (locklog)
@@ -214,7 +214,7 @@ namespace PluginAPI
             {
                 if (string.IsNullOrEmpty(logString)) { return new Byte[0]; }
 
-                logString = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss fff") + "：" + logString + "\n";
+                logString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff") + "：" + logString + "\n";
 
                 return EncryptionHelper.LogEncryptionToBytes(logString).Item2;
             }
@@ -238,6 +238,7 @@ namespace PluginAPI
     public class LogHelper
     {
         private static LogEncryption _logHelper;
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static int InitLog()
         {
             int errorcode = 0;
@@ -250,6 +251,7 @@ namespace PluginAPI
             return errorcode;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static int InitLogWithName(string logName)
         {
             int errorcode = 0;

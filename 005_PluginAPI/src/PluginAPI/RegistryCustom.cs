@@ -31,7 +31,7 @@ namespace PluginAPI
                     else
                     {
                         //建立一个项
-                        localKey.CreateSubKey(strPath);
+                        localKey.CreateSubKey(strPath)?.Dispose();
                         using (var newkey = localKey.OpenSubKey(strPath, true))
                         {
                             newkey.SetValue(strProperty, value);
@@ -61,9 +61,8 @@ namespace PluginAPI
                 string strProperty = property;
                 var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
-                // Opening writable needs write access even for a read. A denied open throws, and
-                // the method returns -1.
-                using (var key = localKey.OpenSubKey(strPath, true))
+                // Opened read-only, so a read needs no write access.
+                using (var key = localKey.OpenSubKey(strPath, false))
                 {
                     // A value stored as anything but REG_DWORD fails the int cast, which the catch
                     // turns into -1.
@@ -78,7 +77,7 @@ namespace PluginAPI
                         {
                             if (newkey != null)
                             {
-                                localReadValue = (int)key.GetValue(strProperty, localReadValue);
+                                localReadValue = (int)newkey.GetValue(strProperty, localReadValue);
                             }
                         }
                     }

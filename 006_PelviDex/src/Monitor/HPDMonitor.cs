@@ -168,7 +168,7 @@ namespace PelviDex.Monitor
                 }
                 catch (Exception ex)
                 {
-
+                    LogHelper.WriteLog("HPDMonitor RegNotify Error: " + ex.Message);
                 }
                 finally
                 {
@@ -269,7 +269,7 @@ namespace PelviDex.Monitor
             }
             catch (Exception ex)
             {
-
+                LogHelper.WriteLog("HPDMonitor PresentDetectedHandler Error: " + ex.Message);
             }
             finally
             {

@@ -141,6 +141,7 @@ namespace PelviDex.SmartVideoPause
             }
             catch (Exception e)
             {
+                PluginAPI.LogHelper.WriteLog("HPD video VideoStateManager GetVideoStateByAudioEndpointVolume error:" + e.Message);
             }
 
             return result;
