@@ -162,22 +162,20 @@ namespace SmartEngineTray
 			int value = -1;
 			try
 			{
-				string itspath = path;
-				string valuename = property;
 				Microsoft.Win32.RegistryKey rk = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-				using (Microsoft.Win32.RegistryKey subKey = rk.OpenSubKey(itspath, false))
+				using (Microsoft.Win32.RegistryKey subKey = rk.OpenSubKey(path, false))
 				{
 					if (subKey != null)
 					{
-						value = (int)subKey.GetValue(valuename, value);
+						value = (int)subKey.GetValue(property, value);
 					}
 					else
 					{
-						using (Microsoft.Win32.RegistryKey subKey1 = rk.OpenSubKey(itspath, false))
+						using (Microsoft.Win32.RegistryKey subKey1 = rk.OpenSubKey(path, false))
 						{
 							if (subKey1 != null)
 							{
-								value = (int)subKey.GetValue(valuename, value);
+								value = (int)subKey.GetValue(property, value);
 							}
 
 						}
@@ -237,7 +235,7 @@ namespace SmartEngineTray
 			LogHelper.WriteLog("ITS Send Cmd " + cmd);
 		}
 
-		private void CreateUnstallEvent()
+		private void CreateUninstallEvent()
 		{
 			System.Threading.EventWaitHandle unInstallEvent;
 			// Named auto-reset event shared across processes; opening an existing one still works
@@ -248,7 +246,7 @@ namespace SmartEngineTray
 			}
 
 			// Waits for a single signal; the thread then ends, so later signals go unhandled.
-			System.Threading.Thread unInstallThrad = new System.Threading.Thread(() =>
+			System.Threading.Thread unInstallThread = new System.Threading.Thread(() =>
 			{
 				if (unInstallEvent.WaitOne())
 				{
@@ -263,8 +261,8 @@ namespace SmartEngineTray
 				}
 			});
 
-			unInstallThrad.IsBackground = true;
-			unInstallThrad.Start();
+			unInstallThread.IsBackground = true;
+			unInstallThread.Start();
 		}
 
 		private void CreateShowUIEvent()
@@ -277,21 +275,21 @@ namespace SmartEngineTray
 
 			// Unlike the uninstall watcher, this one keeps waiting, so every SmartEngineTrayStartUI
 			// signal is acted on.
-			System.Threading.Thread unInstallThrad = new System.Threading.Thread(() =>
+			System.Threading.Thread showUIThread = new System.Threading.Thread(() =>
 			{
 				while (eShowHome.WaitOne())
 				{
 					LogHelper.WriteLog("show home");
-					MakeSureServiceExit();//确保服务启动
+					MakeSureServiceStarted();//确保服务启动
 					SendMsgToServer("showHome");
 				}
 			});
 
-			unInstallThrad.IsBackground = true;
-			unInstallThrad.Start();
+			showUIThread.IsBackground = true;
+			showUIThread.Start();
 		}
 
-		private static void MakeSureServiceExit()
+		private static void MakeSureServiceStarted()
 		{
 			foreach (var item in System.ServiceProcess.ServiceController.GetServices())
 			{
@@ -339,9 +337,9 @@ namespace SmartEngineTray
 
 		private void CreateHostMonitor()
 		{
-			timer111 = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
-			timer111.Tick += Timer111_Tick;
-			timer111.Start();
+			hostMonitorTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+			hostMonitorTimer.Tick += HostMonitorTimer_Tick;
+			hostMonitorTimer.Start();
 		}
 
 		private string GetCmdLine(int pID)
@@ -356,55 +354,55 @@ namespace SmartEngineTray
 			return cmdLine.Replace(" ", "").ToLower();
 		}
 
-		DispatcherTimer timer111;
+		DispatcherTimer hostMonitorTimer;
 
-		int status = 0;
-		private void Timer111_Tick(object sender, EventArgs e)
+		int timeoutTicks = 0;
+		private void HostMonitorTimer_Tick(object sender, EventArgs e)
 		{
 
-			var pies = System.Diagnostics.Process.GetProcesses();
-			var ph = pies.FirstOrDefault(s => s.ProcessName == "timeout");
-			if (ph == null)
+			var processes = System.Diagnostics.Process.GetProcesses();
+			var timeoutProcess = processes.FirstOrDefault(s => s.ProcessName == "timeout");
+			if (timeoutProcess == null)
 			{
-				status = 0;
+				timeoutTicks = 0;
 				return;
 			}
 
-			var cmdline = GetCmdLine(ph.Id);
+			var cmdline = GetCmdLine(timeoutProcess.Id);
 			// GetCmdLine strips spaces and lowercases, so "timeout.exe 180 -nobreak" becomes
 			// "timeout.exe180-nobreak". A quoted or full path in the command line will not match.
 			if (!cmdline.Equals("timeout.exe180-nobreak") && !cmdline.Equals("timeout.exe3600-nobreak"))
 			{
-				status = 0;
+				timeoutTicks = 0;
 				return;
 			}
 
-			// status counts consecutive ticks that saw a matching timeout process; a tick without
-			// one resets it to 0.
-			status++;
+			// timeoutTicks counts consecutive ticks that saw a matching timeout process; a tick
+			// without one resets it to 0.
+			timeoutTicks++;
 			// Ticks 1 to 60 kill the host processes, tick 55 also asks for the plugin capability,
 			// and tick 61 resets the counter and the cycle starts again.
-			if (status > 0 && status <= 60)
+			if (timeoutTicks > 0 && timeoutTicks <= 60)
 			{
 				try
 				{
-					var hokst = pies.Where(s => s.ProcessName == "SmartEngineHost64" || s.ProcessName =="SmartEngineHost");
-					LogHelper.WriteLog(string.Format("has host do kill. {0}", hokst.Count()));
+					var hosts = processes.Where(s => s.ProcessName == "SmartEngineHost64" || s.ProcessName =="SmartEngineHost");
+					LogHelper.WriteLog(string.Format("has host do kill. {0}", hosts.Count()));
 					// A Kill that throws (already exited, access denied) ends the loop; the
 					// remaining processes wait for the next tick.
-					foreach (var item in hokst)
+					foreach (var item in hosts)
 					{
 						item.Kill();
 					}
 
-					// pies is a snapshot, so this count still includes the hosts just killed. WMI
-					// provider processes are killed only when at least one host was in the
+					// processes is a snapshot, so this count still includes the hosts just killed.
+					// WMI provider processes are killed only when at least one host was in the
 					// snapshot.
-					if(hokst.Count() > 0)
+					if(hosts.Count() > 0)
 					{
-						var wmie = pies.Where(s => s.ProcessName == "WmiPrvSE" || s.ProcessName == "WmiApSrv");
-						LogHelper.WriteLog(string.Format("has WmiPrvSE do kill. {0}", wmie.Count()));
-						foreach (var item in wmie)
+						var wmiProcesses = processes.Where(s => s.ProcessName == "WmiPrvSE" || s.ProcessName == "WmiApSrv");
+						LogHelper.WriteLog(string.Format("has WmiPrvSE do kill. {0}", wmiProcesses.Count()));
+						foreach (var item in wmiProcesses)
 						{
 							item.Kill();
 						}
@@ -416,13 +414,13 @@ namespace SmartEngineTray
 					LogHelper.WriteLog("kill host error." + ex.Message);
 				}
 			}
-			if (status == 55)
+			if (timeoutTicks == 55)
 			{
 				GetPluginCapability();
 			}
-			else if (status > 60)
+			else if (timeoutTicks > 60)
 			{
-				status = 0;
+				timeoutTicks = 0;
 			}
 		}
 
@@ -431,7 +429,7 @@ namespace SmartEngineTray
 			return LPCMsgHelper.Instance.SendMsgToModule("ability", PCMMessageModule.SERVERMODULE);
 		}
 
-		private void CallVodeoPause()
+		private void CallVideoPause()
 		{
 			try {
 				// Existing instances are killed first so only the freshly checked one runs.
@@ -536,7 +534,7 @@ namespace SmartEngineTray
 					int res = TrayMsgHelper.Instance.RegisterClient(Callback, PCMMessageModule.UIMODULE);
 
 
-					CreateUnstallEvent();//创建卸载监听事件
+					CreateUninstallEvent();//创建卸载监听事件
 
 					CreateShowUIEvent();
 
@@ -548,7 +546,7 @@ namespace SmartEngineTray
 					}
 					else
 					{
-						CallVodeoPause();
+						CallVideoPause();
 
 						CreateHostMonitor();
 						WinGesture.GetInstance().MarkSureShow();
@@ -708,10 +706,10 @@ namespace SmartEngineTray
 			}
 		}
 
-		string json_string(Newtonsoft.Json.Linq.JToken jwearther, string v)
+		string json_string(Newtonsoft.Json.Linq.JToken token, string key)
 		{
 			// Only an exact string token counts; numbers or null yield an empty string.
-			var jvalue = jwearther[v];
+			var jvalue = token[key];
 			if (jvalue != null && jvalue.Type == Newtonsoft.Json.Linq.JTokenType.String)
 			{
 				return jvalue.Value<string>();
@@ -723,11 +721,11 @@ namespace SmartEngineTray
 
 		}
 
-		int json_int(Newtonsoft.Json.Linq.JToken jwearther, string v)
+		int json_int(Newtonsoft.Json.Linq.JToken token, string key)
 		{
 			// Only an integer token counts, so "2" as a string or 2.0 yields 0. An integer outside
 			// int range throws on conversion.
-			var jvalue = jwearther[v];
+			var jvalue = token[key];
 			if (jvalue != null && jvalue.Type == Newtonsoft.Json.Linq.JTokenType.Integer)
 			{
 				return jvalue.Value<int>();
@@ -852,7 +850,7 @@ namespace SmartEngineTray
 		/// <returns></returns>
 		public bool GetLFHStart()
 		{
-			bool isExit = false;
+			bool isStarted = false;
 			LogHelper.WriteLog("checked LFHWinClient window");
 			System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName("LFHWinClient");
 			if (processes != null && processes.Length != 0)
@@ -863,17 +861,17 @@ namespace SmartEngineTray
 					if (item?.MainWindowHandle != IntPtr.Zero)//窗口句柄, 如果为0 可能是其他未知进程
 					{
 						LogHelper.WriteLog("lfh process is start, to enable smart engine");
-						isExit = true;
+						isStarted = true;
 						break;
 					}
 				}
 			}
 			else
 			{
-				isExit = false;
+				isStarted = false;
 			}
 			
-			return isExit;
+			return isStarted;
 		}
 
 		private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -957,7 +955,7 @@ namespace SmartEngineTray
 						iconWriter.Write((int)ms.Length);
 						// Image data offset: the 6-byte ICONDIR header plus one 16-byte
 						// ICONDIRENTRY gives 22.
-						iconWriter.Write((int)22);
+						iconWriter.Write(22);
 						iconWriter.Write(ms.ToArray());
 						iconWriter.Flush();
 						// Rewind so Icon reads the stream from the header.
@@ -987,11 +985,11 @@ namespace SmartEngineTray
 			catch (Exception ex)
 			{
 				LogHelper.Error(ex);
-				string Icon_Assist_Blue = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Image", "tray_auto.ico");
+				string autoIconPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Res", "Image", "tray_auto.ico");
 				notifyIcon = new System.Windows.Forms.NotifyIcon()
 				{
 					Text = "智能引擎",
-					Icon = new System.Drawing.Icon(Icon_Assist_Blue),
+					Icon = new System.Drawing.Icon(autoIconPath),
 				};
 			}
 
@@ -1145,8 +1143,8 @@ namespace SmartEngineTray
 			// Example: ...\App\SmartEngineTray\SmartEngineTray.exe gives ...\App\SmartAssist.exe.
 			// The first occurrence is used. If the name is absent, IndexOf is -1 and Substring
 			// throws, which the click handler catches.
-			int imax = path.IndexOf("SmartEngineTray");
-			string shortPath = path.Substring(0, imax);
+			int trayIndex = path.IndexOf("SmartEngineTray");
+			string shortPath = path.Substring(0, trayIndex);
 
 			System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
 			startInfo.WorkingDirectory = Environment.CurrentDirectory;
