@@ -214,12 +214,12 @@ namespace SmartEngineTray
 
                 // The buffer is copied into a managed struct before it is freed, so these two
                 // lines must stay in this order.
-                WTSINFOEXW mywts = (WTSINFOEXW)Marshal.PtrToStructure(ppBuffer, typeof(WTSINFOEXW));
+                WTSINFOEXW sessionInfo = (WTSINFOEXW)Marshal.PtrToStructure(ppBuffer, typeof(WTSINFOEXW));
                 WTSFreeMemory(ppBuffer);
                 // If Level is not 1, iSessionFlags stays 0 and the switch below reports locked.
-                if (1 == mywts.Level)
+                if (1 == sessionInfo.Level)
                 {
-                    iSessionFlags = mywts.Data.WTSInfoExLevel1.SessionFlags;
+                    iSessionFlags = sessionInfo.Data.WTSInfoExLevel1.SessionFlags;
                 }
 
                 // Flag 0 is treated as locked and 1 as not locked. Any other value is logged and

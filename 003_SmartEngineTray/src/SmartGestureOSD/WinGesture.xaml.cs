@@ -44,8 +44,8 @@ namespace SmartGestureOSD
 
         private DateTime dtLastUpdte = DateTime.MinValue;
 
-        private static WinGesture _install = null;
-        private static object ooolock = new object();
+        private static WinGesture _instance = null;
+        private static object instanceLock = new object();
         private bool isshow = false;
         private bool isWin11 = false;
 
@@ -155,17 +155,17 @@ namespace SmartGestureOSD
         /// </summary>
         public static WinGesture GetInstance()
         {
-            if (_install == null)
+            if (_instance == null)
             {
-                lock (ooolock)
+                lock (instanceLock)
                 {
-                    if (_install == null)
+                    if (_instance == null)
                     {
-                        _install = new WinGesture();
+                        _instance = new WinGesture();
                     }
                 }
             }
-            return _install;
+            return _instance;
         }
 
         protected override void OnSourceInitialized(EventArgs e)
@@ -175,20 +175,19 @@ namespace SmartGestureOSD
             // The window handle exists only from this point, so the style change and the message
             // hook cannot be done earlier.
             WindowsStyleAPI.SetExPopupStyle(this);
-            HwndSource hWindndSource = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
-            hWindndSource.AddHook(WpfHandleWinowMsg);
+            HwndSource hwndSource = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
+            hwndSource.AddHook(WpfHandleWindowMsg);
         }
         /// <summary>
         /// Marks message 274 with wParam 61472 as handled. Every other message passes through, and
         /// the return value is always zero.
         /// </summary>
-        public IntPtr WpfHandleWinowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        public IntPtr WpfHandleWindowMsg(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             switch (msg)
             {
                 case 274:
-                    int num = wParam.ToInt32();
-                    switch (num)
+                    switch (wParam.ToInt32())
                     {
                         case 61472:
                             handled = true;

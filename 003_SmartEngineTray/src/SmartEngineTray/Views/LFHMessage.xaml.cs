@@ -18,8 +18,8 @@ namespace SmartEngineTray.Views
         }
 
         /// <summary>
-        /// db converts cursor pixels to WPF units by comparing the primary screen width with the
-        /// desktop window width. For example, 1536 / 1920 = 0.8, so a cursor at X 1000 maps to 800.
+        /// scale converts cursor pixels to WPF units by comparing the primary screen width with
+        /// the desktop window width. For example, 1536 / 1920 = 0.8, so a cursor at X 1000 maps to 800.
         /// The popup's bottom-right corner lands on the cursor. Any exception is swallowed and the
         /// popup stays hidden.
         /// </summary>
@@ -30,11 +30,11 @@ namespace SmartEngineTray.Views
                 isshowmessage = true;
                 APIWraper.RECT desktopRect = new APIWraper.RECT();
                 APIWraper.GetWindowRect(APIWraper.GetDesktopWindow(), out desktopRect);
-                double db= SystemParameters.PrimaryScreenWidth / (desktopRect.Right - desktopRect.Left);
+                double scale= SystemParameters.PrimaryScreenWidth / (desktopRect.Right - desktopRect.Left);
 
                 Point p = MousePostion.GetCursorPosition();
-                this.Top = p.Y*db - this.Height;
-                this.Left = p.X*db - this.Width;
+                this.Top = p.Y*scale - this.Height;
+                this.Left = p.X*scale - this.Width;
 
                 this.Show();              
                 this.Activate();

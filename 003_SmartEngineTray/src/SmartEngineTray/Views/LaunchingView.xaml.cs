@@ -70,7 +70,7 @@ namespace SmartEngineTray.Views
         }
         
         private Storyboard zoomStory;
-        private Storyboard rorataStory;
+        private Storyboard rotateStory;
         private Storyboard exitStory1;
         private Storyboard exitStory2;
         private Storyboard exitStory3;
@@ -88,7 +88,7 @@ namespace SmartEngineTray.Views
             exitStory2 = this.FindResource("ExitStory2") as Storyboard;
             exitStory3 = this.FindResource("ExitStory3") as Storyboard;
             zoomStory = this.FindResource("ZoomStory") as Storyboard;
-            rorataStory = this.FindResource("RotateStory") as Storyboard;
+            rotateStory = this.FindResource("RotateStory") as Storyboard;
             this.DataContext = this;
 
 			// Sizes are scaled by the factor from GetScaleValue and become the minimum size. For
@@ -116,7 +116,7 @@ namespace SmartEngineTray.Views
 
         private void LaunchingView_Loaded(object sender,RoutedEventArgs e)
         {
-            rorataStory.Begin();
+            rotateStory.Begin();
 
             // Every 2 s this creates the named mutex "SmartAssist", checks whether this call
             // created it and releases it at once, so the tray never holds the name. The loop only
@@ -125,12 +125,12 @@ namespace SmartEngineTray.Views
             t_task = new Task(() =>
             {
                 // SmartEngine版本服务启动要大于2s
-                bool creat = false ;
+                bool created = false ;
                  do
                 {
                     Thread.Sleep(2000);
-                     new Mutex(true, "SmartAssist", out creat).Dispose();
-                } while (creat);
+                     new Mutex(true, "SmartAssist", out created).Dispose();
+                } while (created);
 
                 LaunchingViewClose();
             });
@@ -225,8 +225,6 @@ namespace SmartEngineTray.Views
 			HwndSource hWndSource = PresentationSource.FromVisual(this) as HwndSource;
 			if (hWndSource != null)
 			{
-				IntPtr hWnd = hWndSource.Handle;
-
 				hWndSource.AddHook(new HwndSourceHook(WndProc));
 			}
 		}

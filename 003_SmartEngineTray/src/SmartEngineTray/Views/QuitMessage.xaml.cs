@@ -26,11 +26,11 @@ namespace SmartEngineTray.Views
                 APIWraper.RECT desktopRect = new APIWraper.RECT();
                 APIWraper.GetWindowRect(APIWraper.GetDesktopWindow(), out desktopRect);
                 // Same pixel-to-WPF ratio as the message popup. For example, 1536 / 1920 = 0.8.
-                double db= SystemParameters.PrimaryScreenWidth / (desktopRect.Right - desktopRect.Left);
+                double scale= SystemParameters.PrimaryScreenWidth / (desktopRect.Right - desktopRect.Left);
 
                 Point p = MousePostion.GetCursorPosition();
-                double moveY = p.Y * db - this.Height;
-                double moveX = p.X * db - this.Width;
+                double moveY = p.Y * scale - this.Height;
+                double moveX = p.X * scale - this.Width;
 
                 // The result is clamped to between 0 and the screen size. A cursor near the
                 // top-left corner yields a negative position, which becomes 0.

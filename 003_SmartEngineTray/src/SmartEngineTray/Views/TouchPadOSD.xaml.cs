@@ -18,16 +18,16 @@ namespace SmartEngineTray.Views
         public TouchPadOSD()
         {
             InitializeComponent();
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += TouchPadOSD_Loaded;
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void TouchPadOSD_Loaded(object sender, RoutedEventArgs e)
         {
             // Runs on Loaded because the window handle exists only then. Forms screen bounds are
             // in device pixels, as SetWindowPos expects, and topmost keeps the overlay above
             // ordinary windows.
             SetWindowPos(new WindowInteropHelper(this).Handle, HWND_TOPMOST, 0, 0,
-                (int)System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, (int)System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, SWP_SHOWWINDOW);
+                System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, SWP_SHOWWINDOW);
             this.storyboard = this.FindResource("lightStory") as Storyboard;
             this.storyboard?.Begin();
         }

@@ -25,7 +25,7 @@ namespace SmartEngineTray.Views
             // Same full-primary-screen topmost placement as the touchpad overlay; it needs the
             // handle, so it waits for Loaded.
             SetWindowPos(new WindowInteropHelper(this).Handle, HWND_TOPMOST, 0, 0,
-                (int)System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, (int)System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, SWP_SHOWWINDOW);
+                System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, SWP_SHOWWINDOW);
             this.storyboard = this.FindResource("lightStory") as Storyboard;
             this.storyboard?.Begin();
         }

@@ -149,7 +149,7 @@ namespace SmartGestureOSD.Controls
             Rect rc = new Rect(0, 0, finalSize.Width, h1 + h3 * (1 - v) - h1);
             rectUp.Arrange(rc);
 
-            rc = new Rect(0, 12 + h3 * (1 - v), finalSize.Width, h3 * v);
+            rc = new Rect(0, HAND_HEIGHT + h3 * (1 - v), finalSize.Width, h3 * v);
             rectDown.Arrange(rc);
 
             rc = new Rect(0, h1 + h3 * (1 - v) - (HAND_HEIGHT / 2.0), finalSize.Width, HAND_HEIGHT);

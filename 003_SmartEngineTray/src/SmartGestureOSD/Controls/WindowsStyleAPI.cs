@@ -168,7 +168,7 @@ namespace SmartGestureOSD.Controls
             style = (int)GetWindowLong(hwnd, (int)GetWindowLongFields.GWL_STYLE);
             style &= ~((int)ExtendedWindowStyles.WS_SYSMENU); // remove sys menu
             style |= (int)ExtendedWindowStyles.WS_POPUP;
-            var ret = SetWindowLong(hwnd, (int)GetWindowLongFields.GWL_STYLE, (IntPtr)style);
+            SetWindowLong(hwnd, (int)GetWindowLongFields.GWL_STYLE, (IntPtr)style);
 
             style = (int)GetWindowLong(hwnd, (int)GetWindowLongFields.GWL_EXSTYLE);
             style &= ~((int)ExtendedWindowStyles.WS_EX_APPWINDOW); // task bar

@@ -20,12 +20,12 @@ namespace SmartEngineTray.Views.Controls
         private Storyboard fadeIn, fadeOut, spreadwings;
         #endregion
 
-        public static readonly DependencyProperty OSDTextProperty = DependencyProperty.Register("OSDTitle", typeof(string), typeof(OSDView), new PropertyMetadata("智能引擎提醒您："));
+        public static readonly DependencyProperty OSDTitleProperty = DependencyProperty.Register("OSDTitle", typeof(string), typeof(OSDView), new PropertyMetadata("智能引擎提醒您："));
 
         public string OSDTitle
         {
-            get { return (string)GetValue(OSDTextProperty); }
-            set { SetValue(OSDTextProperty, value); }
+            get { return (string)GetValue(OSDTitleProperty); }
+            set { SetValue(OSDTitleProperty, value); }
         }
 
         public SROSDView()
@@ -110,8 +110,8 @@ namespace SmartEngineTray.Views.Controls
                 if(isLeft)
                 {
                     //在OSD左侧
-                    aaa.Width = GridLength.Auto;
-                    bbb.Width = new GridLength(300);
+                    LeftColumn.Width = GridLength.Auto;
+                    RightColumn.Width = new GridLength(300);
                     osd_wing.HorizontalAlignment = HorizontalAlignment.Left;
                     
                     Grid.SetColumn(osd_body, 0);
@@ -120,8 +120,8 @@ namespace SmartEngineTray.Views.Controls
                 else
                 {
                     //在OSD右侧
-                    aaa.Width = new GridLength(300);
-                    bbb.Width = GridLength.Auto;
+                    LeftColumn.Width = new GridLength(300);
+                    RightColumn.Width = GridLength.Auto;
                     osd_wing.HorizontalAlignment = HorizontalAlignment.Right;
 
                     Grid.SetColumn(osd_body, 1);

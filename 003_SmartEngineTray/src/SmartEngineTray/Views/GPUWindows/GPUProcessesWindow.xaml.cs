@@ -32,7 +32,7 @@ namespace SmartEngineTray.Views.GPUWindows
         /// Background loop started by StartListenerNCStatus that asks the service for the list
         /// every five seconds until cancelled.
         /// </summary>
-        Task hearsetTask;
+        Task pollTask;
         CancellationTokenSource _cancelSource;
         CancellationToken _cancelToken;
 
@@ -42,7 +42,7 @@ namespace SmartEngineTray.Views.GPUWindows
         public bool IsShow = false;
 
         //1 自然显示进程并关闭提示框、2 显示进程并Kill、3 显示进程页面隐藏且提示框存在、4 等待关闭进程后是否无法关闭按钮状态改变
-        private int window_stuta = 1;
+        private int window_status = 1;
 
         /// <summary>
         /// Lets StopListenerNCStatus wake the polling loop at once instead of waiting out the rest
@@ -86,7 +86,7 @@ namespace SmartEngineTray.Views.GPUWindows
                 // States run in sequence within one call: state 1 moves to 2 when there is data,
                 // so the same call then fills the list under state 2. State 3 moves to 4 in the
                 // same way.
-                if (window_stuta == 1)
+                if (window_status == 1)
                 {
                     LogHelper.WriteLog($"ShowProcessesWindow SetProcessesData 1");
 
@@ -99,11 +99,11 @@ namespace SmartEngineTray.Views.GPUWindows
                     }
                     else
                     {
-                        window_stuta = 2;
+                        window_status = 2;
                     }
                 }
 
-                if (window_stuta == 2)
+                if (window_status == 2)
                 {
                     LogHelper.WriteLog($"ShowProcessesWindow SetProcessesData 2");
 
@@ -168,7 +168,7 @@ namespace SmartEngineTray.Views.GPUWindows
 
                 // State 3 is entered after the user has ended processes. If the next list is empty
                 // the job is done; otherwise the button is disabled until the list empties.
-                if (window_stuta == 3)
+                if (window_status == 3)
                 {
                     LogHelper.WriteLog($"ShowProcessesWindow SetProcessesData 3");
 
@@ -179,7 +179,7 @@ namespace SmartEngineTray.Views.GPUWindows
                     }
                     else
                     {
-                        window_stuta = 4;
+                        window_status = 4;
                         rightBtn.Content = "确定";
                         rightBtn.IsEnabled = false;
                         text1.Visibility = Visibility.Hidden;
@@ -187,7 +187,7 @@ namespace SmartEngineTray.Views.GPUWindows
                     }
                 }
 
-                if (window_stuta == 4)
+                if (window_status == 4)
                 {
                     LogHelper.WriteLog($"ShowProcessesWindow SetProcessesData 4");
 
@@ -323,7 +323,7 @@ namespace SmartEngineTray.Views.GPUWindows
 
                 // States 1 and 2 end the listed processes. In any later state the button acts as a
                 // confirm that closes the window.
-                if (window_stuta <= 2)
+                if (window_status <= 2)
                 {
                     foreach (var p in lst_process)
                     {
@@ -337,7 +337,7 @@ namespace SmartEngineTray.Views.GPUWindows
                     // Asks for a fresh list at once rather than waiting for the next poll, so
                     // state 3 can judge whether the processes really ended.
                     SendGetApp();
-                    window_stuta = 3;
+                    window_status = 3;
                 }
                 else
                 {
@@ -393,7 +393,7 @@ namespace SmartEngineTray.Views.GPUWindows
 
             // The loop sends a request and then waits up to 5 s; the reply arrives separately
             // through SetProcessesData.
-            hearsetTask = new Task(() =>
+            pollTask = new Task(() =>
             {
                 Console.Write("线程: " + Thread.GetDomainID().ToString() + " 开始");
                 while (!_cancelToken.IsCancellationRequested)
@@ -405,7 +405,7 @@ namespace SmartEngineTray.Views.GPUWindows
                     _resetEvent.Reset();
                 }
             }, _cancelToken);
-            hearsetTask.Start();
+            pollTask.Start();
         }
 
         private void StopListenerNCStatus()

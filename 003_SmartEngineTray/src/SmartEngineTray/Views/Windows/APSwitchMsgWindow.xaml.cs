@@ -59,14 +59,14 @@ namespace SmartEngineTray.Views.Windows
         private void SendAPSwitch(int isConnect = 2)
         {
             LogHelper.WriteLog("send msg to 3001, do ap switch.");
-            var AIToolProto = new PCMMessage();
-            AIToolProto.Msgmodule = PCMMessageModule.WirelessMgmtProtoType;
-            AIToolProto.Msgcategory = "connect_best_ap";
+            var apSwitchMsg = new PCMMessage();
+            apSwitchMsg.Msgmodule = PCMMessageModule.WirelessMgmtProtoType;
+            apSwitchMsg.Msgcategory = "connect_best_ap";
             // Doubled braces are literal in string.Format, so 2 produces {"isconnect":2}.
             string msgString = string.Format("{{\"isconnect\":{0}}}", isConnect);
-            AIToolProto.Messageproto = Encoding.UTF8.GetBytes(msgString);
-            AIToolProto.Identiy = 7;
-            SmartEngineTray.Helpers.TrayMsgHelper.Instance.SendMessage(AIToolProto);
+            apSwitchMsg.Messageproto = Encoding.UTF8.GetBytes(msgString);
+            apSwitchMsg.Identiy = 7;
+            SmartEngineTray.Helpers.TrayMsgHelper.Instance.SendMessage(apSwitchMsg);
         }
 
         private void btn_ok_Click(object sender, RoutedEventArgs e)

@@ -57,7 +57,7 @@ namespace SmartEngineTray.Views.Windows
         private void ClearGPUOverclockError()
         {
             string subkey = @"SOFTWARE\Evritra\SmartEngine\ModuleSettings\GPU";
-            RegeditHelper.SetLocalMachineRegValue64(subkey, "RestoreSystemError", 1.ToString(), RegistryValueKind.DWord);
+            RegeditHelper.SetLocalMachineRegValue64(subkey, "RestoreSystemError", "1", RegistryValueKind.DWord);
         }
 
         private void Grid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
