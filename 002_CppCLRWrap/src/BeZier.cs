@@ -240,96 +240,50 @@ namespace CppCLRWrap
                         // then down to the other corner. BottomWill pulls the curve along the base
                         // near each corner and TopWill flattens it on each side of the top.
                         bstart.StartPoint = new Point(0, HEIGHT);
-                        Point bup_p1 = new Point(BottomWill, HEIGHT);
-                        bup.Point1 = bup_p1;
-                        Point bup_p2 = new Point((righttop.X) - TopWill, righttop.Y);
-                        bup.Point2 = bup_p2;
-                        Point bup_p3 = new Point(righttop.X, righttop.Y);
-                        bup.Point3 = bup_p3;
+                        bup.Point1 = new Point(BottomWill, HEIGHT);
+                        bup.Point2 = new Point((righttop.X) - TopWill, righttop.Y);
+                        bup.Point3 = new Point(righttop.X, righttop.Y);
 
-
-                        double TOP_HEIGHT = TopWill;
-                        Point bdown_p2 = new Point((righttop.X) + TOP_HEIGHT, righttop.Y);
                         // Point1 of the second curve mirrors Point2 of the first across the top,
                         // so the two curves meet smoothly.
-                        bdown.Point1 = bdown_p2;
-
-                        Point bdown_p1 = new Point(WIDTH - BottomWill, HEIGHT);
-                        bdown.Point2 = bdown_p1;
-
-                        Point bdown_p3 = new Point(WIDTH, HEIGHT);
-                        bdown.Point3 = bdown_p3;
+                        bdown.Point1 = new Point((righttop.X) + TopWill, righttop.Y);
+                        bdown.Point2 = new Point(WIDTH - BottomWill, HEIGHT);
+                        bdown.Point3 = new Point(WIDTH, HEIGHT);
                     }
                     break;
                 case ExpandDirection.Up:
                     {
                         bstart.StartPoint = new Point(0, 0);
-                        Point bup_p1 = new Point(BottomWill, 0);
-                        bup.Point1 = bup_p1;
-                        {
-                            Point bup_p2 = new Point(righttop.X - TopWill, righttop.Y);
-                            bup.Point2 = bup_p2;
-                            Point bup_p3 = new Point(righttop.X, righttop.Y);
-                            bup.Point3 = bup_p3;
-
-
-                            double TOP_HEIGHT = TopWill;
-                            Point bdown_p2 = new Point(righttop.X + TOP_HEIGHT, righttop.Y);
-                            bdown.Point1 = bdown_p2;
-                        }
-                        Point bdown_p1 = new Point(WIDTH - BottomWill, 0);
-                        bdown.Point2 = bdown_p1;
-                        
-                        Point  bdown_p3 = new Point(WIDTH, 0);
-                        bdown.Point3 = bdown_p3;
-                        Point p = bstart.StartPoint;
-                        Console.WriteLine("{0} {1} {2}", p, BottomWill, righttop);
+                        bup.Point1 = new Point(BottomWill, 0);
+                        bup.Point2 = new Point(righttop.X - TopWill, righttop.Y);
+                        bup.Point3 = new Point(righttop.X, righttop.Y);
+                        bdown.Point1 = new Point(righttop.X + TopWill, righttop.Y);
+                        bdown.Point2 = new Point(WIDTH - BottomWill, 0);
+                        bdown.Point3 = new Point(WIDTH, 0);
+                        Console.WriteLine("{0} {1} {2}", bstart.StartPoint, BottomWill, righttop);
                     }
                     break;
                 case ExpandDirection.Left:
                     {
                         bstart.StartPoint = new Point(0, 0);
-
-                        Point bup_p1 = new Point(0, BottomWill);
-                        bup.Point1 = bup_p1;
-                        {
-                            Point bup_p2 = new Point(righttop.X, righttop.Y - TopWill);
-                            bup.Point2 = bup_p2;
-                            Point bup_p3 = new Point(righttop.X, righttop.Y);
-                            bup.Point3 = bup_p3;
-
-                            double TOP_HEIGHT = TopWill;
-                            Point bdown_p2 = new Point(righttop.X, righttop.Y + TOP_HEIGHT);
-                            bdown.Point1 = bdown_p2;
-                        }
-                        Point bdown_p1 = new Point(0 ,  HEIGHT - BottomWill);
-                        bdown.Point2 = bdown_p1;
-                        
-                        Point  bdown_p3 = new Point(0, HEIGHT);
-                        bdown.Point3 = bdown_p3;
+                        bup.Point1 = new Point(0, BottomWill);
+                        bup.Point2 = new Point(righttop.X, righttop.Y - TopWill);
+                        bup.Point3 = new Point(righttop.X, righttop.Y);
+                        bdown.Point1 = new Point(righttop.X, righttop.Y + TopWill);
+                        bdown.Point2 = new Point(0 ,  HEIGHT - BottomWill);
+                        bdown.Point3 = new Point(0, HEIGHT);
                         curPath.UpdateLayout();
                     }
                     break;
                 case ExpandDirection.Right:
                     {
                         bstart.StartPoint = new Point(WIDTH , 0);
-
-                        Point bup_p1 = new Point(WIDTH, BottomWill);
-                        bup.Point1 = bup_p1;
-                        {
-                            Point bup_p2 = new Point(righttop.X, righttop.Y - TopWill);
-                            bup.Point2 = bup_p2;
-                            Point bup_p3 = new Point(righttop.X, righttop.Y);
-                            bup.Point3 = bup_p3;
-                            double TOP_HEIGHT = TopWill;
-                            Point bdown_p2 = new Point(righttop.X, righttop.Y + TOP_HEIGHT);
-                            bdown.Point1 = bdown_p2;
-                        }
-                        Point bdown_p1 = new Point(WIDTH , HEIGHT - BottomWill);
-                        bdown.Point2 = bdown_p1;
-
-                        Point bdown_p3 = new Point(WIDTH, HEIGHT);
-                        bdown.Point3 = bdown_p3;
+                        bup.Point1 = new Point(WIDTH, BottomWill);
+                        bup.Point2 = new Point(righttop.X, righttop.Y - TopWill);
+                        bup.Point3 = new Point(righttop.X, righttop.Y);
+                        bdown.Point1 = new Point(righttop.X, righttop.Y + TopWill);
+                        bdown.Point2 = new Point(WIDTH , HEIGHT - BottomWill);
+                        bdown.Point3 = new Point(WIDTH, HEIGHT);
                     }
                     break;
             }

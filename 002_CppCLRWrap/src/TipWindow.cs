@@ -41,8 +41,8 @@ namespace CppCLRWrap
             {
                 unsafe
                 {
-                    Module1.SetExToolStyle((void*)hwnd.Handle); //设置窗口扩展属性不显示任何任务栏范围窗口
-                    Module1.SetNullparent((void*)hwnd.Handle);
+                    WindowStyleHelper.SetExToolStyle((void*)hwnd.Handle); //设置窗口扩展属性不显示任何任务栏范围窗口
+                    WindowStyleHelper.SetNullparent((void*)hwnd.Handle);
                 }
             }
         }

@@ -65,9 +65,7 @@ namespace CppCLRWrap
             rectUp.Height = 100;
             this.UpdateComponent(null,rectUp);
             rectDown = new Rectangle();
-            System.Windows.Media.Color c;
-            c = System.Windows.Media.Color.FromRgb(0,118,215);
-            rectDown.Fill = new SolidColorBrush(c);
+            rectDown.Fill = new SolidColorBrush(System.Windows.Media.Color.FromRgb(0,118,215));
             rectDown.Width = 20;
             rectDown.Height = 100;
             this.UpdateComponent(null, rectDown);
@@ -114,8 +112,7 @@ namespace CppCLRWrap
                             do
                             {
 
-                                Visual[] cc = _visualChildren;
-                                Visual item = cc[i + 1];
+                                Visual item = _visualChildren[i + 1];
                                 if (item == null)
                                 {
 
@@ -123,7 +120,7 @@ namespace CppCLRWrap
 
                                 }
 
-                                cc[i] = item;
+                                _visualChildren[i] = item;
                                 i++;
 
                             }
@@ -160,25 +157,23 @@ namespace CppCLRWrap
         {
             get
             {
-                Visual[] cc = _visualChildren;
-                if (cc == null || cc[0] == null)
+                if (_visualChildren == null || _visualChildren[0] == null)
                 {
                     return 0;
                 }
-                if (cc[1] == null)
+                if (_visualChildren[1] == null)
                 {
                     return 1;
                 }
-                return (cc[2] == null) ? 2 : 3;
+                return (_visualChildren[2] == null) ? 2 : 3;
             }
         }
 
         protected override Visual GetVisualChild(int index)
         {
-            Visual[] cc = _visualChildren;
-            if (cc != null)
+            if (_visualChildren != null)
             {
-                Visual item = cc[index];
+                Visual item = _visualChildren[index];
                 if (item != null)
                     return item;
             }
@@ -190,20 +185,19 @@ namespace CppCLRWrap
         {
             if (null != rectUp)
             {
-                double huaHeight;
                 // Example with height 212, handle 12 and Value 90: the track is 200, the gray part
                 // is 20, the handle spans 20 to 32 and the blue part is 180 high.
                 double INCREASE_RATE = Value / 100.0;
                 // Integer division, so an odd handle height loses half a unit here.
                 double HAND_HEIGHT2 = HAND_HEIGHT/2;
                 double heightTop = finalSize.Height - HAND_HEIGHT;
-                huaHeight = (1 - INCREASE_RATE) * heightTop;
-                double huaOffset = huaHeight + HAND_HEIGHT2;
-                rectUp.Arrange(new Rect(0, 0, finalSize.Width, huaOffset - HAND_HEIGHT2));
+                double slideHeight = (1 - INCREASE_RATE) * heightTop;
+                double slideOffset = slideHeight + HAND_HEIGHT2;
+                rectUp.Arrange(new Rect(0, 0, finalSize.Width, slideOffset - HAND_HEIGHT2));
       
-                rectDown.Arrange(new Rect(0, HAND_HEIGHT + huaHeight, finalSize.Width, heightTop * INCREASE_RATE));
+                rectDown.Arrange(new Rect(0, HAND_HEIGHT + slideHeight, finalSize.Width, heightTop * INCREASE_RATE));
               
-                rectHand.Arrange(new Rect(0, huaOffset - HAND_HEIGHT2, finalSize.Width, HAND_HEIGHT));
+                rectHand.Arrange(new Rect(0, slideOffset - HAND_HEIGHT2, finalSize.Width, HAND_HEIGHT));
             }
             return base.ArrangeOverride(finalSize);
         }

@@ -7,7 +7,7 @@ namespace CppCLRWrap
     /// Window style helpers that were native functions of the C++/CLI wrapper, over PluginAPI's
     /// user32 declarations.
     /// </summary>
-    public static unsafe class Module1
+    public static unsafe class WindowStyleHelper
     {
         /// <summary>
         /// 设置窗口扩展属性不显示任何任务栏范围窗口: adds WS_EX_TOOLWINDOW and removes
