@@ -19,11 +19,11 @@ namespace PluginAPI
         /// </summary>
         public static double GetScaleValue(Window windows)
         {
-            var gfx1 = Graphics.FromHwnd(new WindowInteropHelper(windows).Handle);
+            var graphics = Graphics.FromHwnd(new WindowInteropHelper(windows).Handle);
             // 96 DPI is 100%, so 144 DPI gives 1.5.
-            double dpix = gfx1.DpiX / DpiPercent;
-            double dpiy = gfx1.DpiY / DpiPercent;
-            gfx1.Dispose();
+            double dpix = graphics.DpiX / DpiPercent;
+            double dpiy = graphics.DpiY / DpiPercent;
+            graphics.Dispose();
             LogHelper.WriteLog(string.Format("缩放比 dpix: {0}  dpiy: {1}", dpix, dpiy));
 
             // The smaller axis scale decides, so unequal X and Y DPI never pick the larger factor.

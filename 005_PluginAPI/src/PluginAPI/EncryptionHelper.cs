@@ -28,23 +28,23 @@ namespace PluginAPI
         /// </summary>
         internal static Tuple<int, byte[]> LogEncryptionToBytes(string log)
         {
-            var datdbytes = Encoding.UTF8.GetBytes(log);
+            var dataBytes = Encoding.UTF8.GetBytes(log);
             // Only 0 writes plain UTF-8. Any other flag value produces the framed, inverted form.
             if (LogEncryption.g_evritra_log_encryped == 0)
             {
-                return new Tuple<int, byte[]>(datdbytes.Length, datdbytes);
+                return new Tuple<int, byte[]>(dataBytes.Length, dataBytes);
             }
 
-            int count = datdbytes.Length;
+            int count = dataBytes.Length;
 
             var countbytes = IntConvertBytes(count);
 
             for (int i = 0; i < count; i++)
             {
-                datdbytes[i] = (byte)~datdbytes[i];
+                dataBytes[i] = (byte)~dataBytes[i];
             }
 
-            var bytes = countbytes.Concat(datdbytes).ToArray();
+            var bytes = countbytes.Concat(dataBytes).ToArray();
             return new Tuple<int, byte[]>(count + 4, bytes);
 
         }

@@ -28,7 +28,7 @@ namespace PluginAPI
 
         private string logpath;
 
-        private long logMaxCout;
+        private long logMaxCount;
 
         private Object locklog;
 
@@ -46,11 +46,11 @@ namespace PluginAPI
             
             // Fields are set before the try so a failed constructor still leaves a lock and an
             // empty path, which makes Info and Error return -2.
-            logpath = ""; logMaxCout = 1024*1024; locklog = new Object();
+            logpath = ""; logMaxCount = 1024*1024; locklog = new Object();
             try
             {
                 // maxSize is in MB: 1.0 gives 1,048,576 bytes, 0.5 gives 524,288.
-                logMaxCout = (long)(maxSize * 1024L * 1024L);
+                logMaxCount = (long)(maxSize * 1024L * 1024L);
                 
                 var logbasedir = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("Programdata"),
                     "Evritra", "SmartEngine", "logs");
@@ -87,7 +87,7 @@ namespace PluginAPI
                 }
 
                 // Startup deletion uses a fixed 1 MB limit, while later writes compare against
-                // logMaxCout.
+                // logMaxCount.
                 if (File.Exists(logpath) && new FileInfo(logpath).Length > 1024 * 1024)
                 {
                     File.Delete(logpath);
@@ -109,10 +109,10 @@ namespace PluginAPI
         /// Checked before each write, so the file can exceed the limit by one entry. Once over the
         /// limit it is deleted, losing all earlier entries, and the next write starts a new file.
         /// </summary>
-        private int VaildLogFile()
+        private int ValidLogFile()
         {
             if (string.IsNullOrEmpty(logpath)) { return -2; }
-            if (File.Exists(logpath) && new FileInfo(logpath).Length > (logMaxCout))
+            if (File.Exists(logpath) && new FileInfo(logpath).Length > (logMaxCount))
             {
                 File.Delete(logpath);
             }
@@ -127,7 +127,7 @@ namespace PluginAPI
 
         public int GetLogSize()
         {
-            return (int)(logMaxCout / 1024 / 1024);
+            return (int)(logMaxCount / 1024 / 1024);
         }
         /// <summary>
         /// Returns 0 when written, -1 for empty text, -2 without a path and -99 on failure. Each
@@ -139,7 +139,7 @@ namespace PluginAPI
             {
                 if (string.IsNullOrEmpty(logString)) { return -1; }
 
-                int ret = VaildLogFile();
+                int ret = ValidLogFile();
 
                 if (ret != 0) return ret;
 
@@ -176,7 +176,7 @@ namespace PluginAPI
             {
                 if (ex == null) { return -1; }
 
-                int ret = VaildLogFile();
+                int ret = ValidLogFile();
 
                 if (ret != 0) return ret;
 

@@ -17,24 +17,22 @@ namespace PluginAPI
 
             try
             {
-                string strPath = path;
-                string strProperty = property;
                 var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
-                using (var key = localKey.OpenSubKey(strPath, true))
+                using (var key = localKey.OpenSubKey(path, true))
                 {
                     if (key != null)
                     {
                         // An int is stored as REG_DWORD.
-                        key.SetValue(strProperty, value);
+                        key.SetValue(property, value);
                     }
                     else
                     {
                         //建立一个项
-                        localKey.CreateSubKey(strPath)?.Dispose();
-                        using (var newkey = localKey.OpenSubKey(strPath, true))
+                        localKey.CreateSubKey(path)?.Dispose();
+                        using (var newkey = localKey.OpenSubKey(path, true))
                         {
-                            newkey.SetValue(strProperty, value);
+                            newkey.SetValue(property, value);
                         }
                     }
                 }
@@ -57,27 +55,25 @@ namespace PluginAPI
 
             try
             {
-                string strPath = path;
-                string strProperty = property;
                 var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
                 // Opened read-only, so a read needs no write access.
-                using (var key = localKey.OpenSubKey(strPath, false))
+                using (var key = localKey.OpenSubKey(path, false))
                 {
                     // A value stored as anything but REG_DWORD fails the int cast, which the catch
                     // turns into -1.
                     if (key != null)
                     {
                         //读写子项
-                        localReadValue = (int)key.GetValue(strProperty, localReadValue);
+                        localReadValue = (int)key.GetValue(property, localReadValue);
                     }
                     else
                     {
-                        using (var newkey = localKey.OpenSubKey(strPath, false))
+                        using (var newkey = localKey.OpenSubKey(path, false))
                         {
                             if (newkey != null)
                             {
-                                localReadValue = (int)newkey.GetValue(strProperty, localReadValue);
+                                localReadValue = (int)newkey.GetValue(property, localReadValue);
                             }
                         }
                     }
