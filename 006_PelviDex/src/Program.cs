@@ -11,7 +11,7 @@ namespace PelviDex
         static void Main()
         {
             LogHelper.InitLogWithName("PelviDex");
-            HPDMonitor.Instance.StartListner();
+            HPDMonitor.Instance.StartListener();
         }
     }
 }

@@ -16,12 +16,12 @@ namespace PelviDex.Monitor
     public class HPDMonitor
     {
         static object syncRoot = new object();
-        static bool isExist = false;
+        static bool isListening = false;
         private static HPDMonitor instance;
         private WindowsSession session;
         private bool isCurrentLocked;
         private SmartVideoPauseService smartVideoPauseService;
-        private int leaveDetecCount;
+        private int leaveDetectCount;
         private IntPtr terminateEvent = IntPtr.Zero;
 
         /// <summary>
@@ -48,14 +48,14 @@ namespace PelviDex.Monitor
             session = new WindowsSession();
         }
 
-        public void StartListner(int threadId = 0)
+        public void StartListener(int threadId = 0)
         {
-            // isExist stops a second listener thread from starting until StopListner runs.
-            if (isExist)
+            // isListening stops a second listener thread from starting until StopListener runs.
+            if (isListening)
             {
                 return;
             }
-            isExist = true;
+            isListening = true;
 
             var t = new Thread(() =>
             {
@@ -67,12 +67,12 @@ namespace PelviDex.Monitor
         }
 
         /// <summary>
-        /// isExist is cleared before terminateEvent is signalled. The woken loop then sees the flag
-        /// and exits instead of re-arming the notification.
+        /// isListening is cleared before terminateEvent is signalled. The woken loop then sees the
+        /// flag and exits instead of re-arming the notification.
         /// </summary>
-        public void StopListner()
+        public void StopListener()
         {
-            isExist = false;
+            isListening = false;
             RegistryHelper.SetEvent(terminateEvent);
             session.Dispose();
         }
@@ -86,20 +86,20 @@ namespace PelviDex.Monitor
             smartVideoPauseService = new SmartVideoPauseService();
             PluginAPI.BDataMethod.Init();
             int nCount = 0;
-            IntPtr RegHPDState = IntPtr.Zero;
+            IntPtr hpdStateEvent = IntPtr.Zero;
             IntPtr[] listenEvents = null;
 
             IntPtr hKey = IntPtr.Zero;
             if (RegistryHelper.RegOpenKeyEx(RegistryHelper.HKEY_LOCAL_MACHINE, GlobalVar.RegPath_HPDStatus,
-                                                                RegistryHelper.RegOption.NonVolatile, RegistryHelper.RegSAM.WOW64_64Key | RegistryHelper.RegSAM.Read, ref hKey) == ((uint)0))
+                                                                RegistryHelper.RegOption.NonVolatile, RegistryHelper.RegSAM.WOW64_64Key | RegistryHelper.RegSAM.Read, ref hKey) == 0)
             {
                 // Both events are auto-reset and start unsignalled. Their order in listenEvents
                 // fixes the wait indices: 0 is a registry change, 1 is stop.
-                RegHPDState = RegistryHelper.CreateEvent(IntPtr.Zero, false, false, null);
+                hpdStateEvent = RegistryHelper.CreateEvent(IntPtr.Zero, false, false, null);
                 terminateEvent = RegistryHelper.CreateEvent(IntPtr.Zero, false, false, null);
                 nCount = 1;
 
-                listenEvents = new IntPtr[] { RegHPDState, terminateEvent };
+                listenEvents = new IntPtr[] { hpdStateEvent, terminateEvent };
                 LogHelper.WriteLog("HPD video RegNotify RegOpenKeyEx success");
             }
 
@@ -112,18 +112,18 @@ namespace PelviDex.Monitor
             {
                 try
                 {
-                    if ((nCount == 0) || (!isExist))
+                    if ((nCount == 0) || (!isListening))
                     {
                         LogHelper.WriteLog("HPDStatusmMonitor: can not start");
                         break;
                     }
                     // A registry change notification fires only once, so it is re-armed on every
                     // pass before waiting. The true arguments watch the whole subtree and signal
-                    // RegHPDState without blocking.
-                    RegistryHelper.RegNotifyChangeKeyValue(hKey, true, nFilter, RegHPDState, true);
+                    // hpdStateEvent without blocking.
+                    RegistryHelper.RegNotifyChangeKeyValue(hKey, true, nFilter, hpdStateEvent, true);
 
                     // The result is the index of the signalled handle. Any result other than 0,
-                    // including a stop, is only logged before the loop checks isExist again.
+                    // including a stop, is only logged before the loop checks isListening again.
                     uint nTrigger = RegistryHelper.WaitForMultipleObjects(2, listenEvents, false, uint.MaxValue); //INFINITE
                     if (nTrigger == 0)
                     {
@@ -172,7 +172,7 @@ namespace PelviDex.Monitor
                 }
                 finally
                 {
-                    leaveDetecCount = 0;
+                    leaveDetectCount = 0;
                 }
             }
         }
@@ -281,7 +281,6 @@ namespace PelviDex.Monitor
         {
             try
             {
-                RegistryKey regHKLM = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 var regKey = Registry.LocalMachine.OpenSubKey(GlobalVar.RegPath_HPDStatus, true);
                 if (regKey != null)
                 {

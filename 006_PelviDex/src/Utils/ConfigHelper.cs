@@ -26,12 +26,4 @@ namespace PelviDex.Utils
             }
         }
     }
-
-    public class JsonHelper
-    {
-        public static T FromJSON<T>(string json)
-        {
-            return ConfigHelper.FromJson<T>(json);
-        }
-    }
 }
