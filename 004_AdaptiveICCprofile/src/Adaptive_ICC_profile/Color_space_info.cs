@@ -17,23 +17,19 @@ namespace Adaptive_ICC_profile
 
         private float Wz()
         {
-            float Z = 1 - Wx - Wy;
-            return Z;
+            return 1 - Wx - Wy;
         }
         private float Rz()
         {
-            float Z = 1 - Rx - Ry;
-            return Z;
+            return 1 - Rx - Ry;
         }
         private float Gz()
         {
-            float Z = 1 - Gx - Gy;
-            return Z;
+            return 1 - Gx - Gy;
         }
         private float Bz()
         {
-            float Z = 1 - Bx - By;
-            return Z;
+            return 1 - Bx - By;
         }
 
         /// <summary>
@@ -42,44 +38,44 @@ namespace Adaptive_ICC_profile
         /// </summary>
         private float detA()
         {
-            return (float)(Rx * Gy * Bz() + Gx * By * Rz() + Bx * Ry * Gz() - Bx * Rz() * Gy - Gx * Bz() * Ry - Rx * Gz() * By);
+            return Rx * Gy * Bz() + Gx * By * Rz() + Bx * Ry * Gz() - Bx * Rz() * Gy - Gx * Bz() * Ry - Rx * Gz() * By;
         }
 
         private float M11()
         {
-            return (float)((Gy * Bz() - By * Gz()) / detA());
+            return (Gy * Bz() - By * Gz()) / detA();
         }
         private float M12()
         {
-            return (float)((Gz() * Bx - Bz() * Gx) / detA());
+            return (Gz() * Bx - Bz() * Gx) / detA();
         }
         private float M13()
         {
-            return (float)((Gx * By - Bx * Gy) / detA());
+            return (Gx * By - Bx * Gy) / detA();
         }
         private float M21()
         {
-            return (float)((By * Rz() - Ry * Bz()) / detA());
+            return (By * Rz() - Ry * Bz()) / detA();
         }
         private float M22()
         {
-            return (float)((Bz() * Rx - Rz() * Bx) / detA());
+            return (Bz() * Rx - Rz() * Bx) / detA();
         }
         private float M23()
         {
-            return (float)((Bx * Ry - Rx * By) / detA());
+            return (Bx * Ry - Rx * By) / detA();
         }
         private float M31()
         {
-            return (float)((Ry * Gz() - Gy * Rz()) / detA());
+            return (Ry * Gz() - Gy * Rz()) / detA();
         }
         private float M32()
         {
-            return (float)((Rz() * Gx - Gz() * Rx) / detA());
+            return (Rz() * Gx - Gz() * Rx) / detA();
         }
         private float M33()
         {
-            return (float)((Rx * Gy - Gx * Ry) / detA());
+            return (Rx * Gy - Gx * Ry) / detA();
         }
 
 

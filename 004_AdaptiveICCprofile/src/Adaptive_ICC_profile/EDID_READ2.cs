@@ -18,9 +18,7 @@ namespace Adaptive_ICC_profile
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    ManagementBaseObject inPar = null;
-
-                    inPar = mo.GetMethodParameters("WmiGetMonitorRawEEdidV1Block");
+                    ManagementBaseObject inPar = mo.GetMethodParameters("WmiGetMonitorRawEEdidV1Block");
                     inPar["BlockId"] = i;
                     ManagementBaseObject outPar = null;
                     try

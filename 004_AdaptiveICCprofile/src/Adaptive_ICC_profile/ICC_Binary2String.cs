@@ -21,8 +21,7 @@ namespace Adaptive_ICC_profile
         }
         public String CMM_type()
         {
-            string s = "" + Convert.ToChar(bs[4]) + Convert.ToChar(bs[5]) + Convert.ToChar(bs[6]) + Convert.ToChar(bs[7]);
-            return s;
+            return "" + Convert.ToChar(bs[4]) + Convert.ToChar(bs[5]) + Convert.ToChar(bs[6]) + Convert.ToChar(bs[7]);
         }
         public uint Profile_version()
         {
@@ -30,18 +29,15 @@ namespace Adaptive_ICC_profile
         }
         public String Profile_Device_class()
         {
-            string s = "" + Convert.ToChar(bs[12]) + Convert.ToChar(bs[13]) + Convert.ToChar(bs[14]) + Convert.ToChar(bs[15]);
-            return s;
+            return "" + Convert.ToChar(bs[12]) + Convert.ToChar(bs[13]) + Convert.ToChar(bs[14]) + Convert.ToChar(bs[15]);
         }
         public String Data_colour_space()
         {
-            string s = "" + Convert.ToChar(bs[16]) + Convert.ToChar(bs[17]) + Convert.ToChar(bs[18]) + Convert.ToChar(bs[19]);
-            return s;
+            return "" + Convert.ToChar(bs[16]) + Convert.ToChar(bs[17]) + Convert.ToChar(bs[18]) + Convert.ToChar(bs[19]);
         }
         public String PCS()
         {
-            string s = "" + Convert.ToChar(bs[20]) + Convert.ToChar(bs[21]) + Convert.ToChar(bs[22]) + Convert.ToChar(bs[23]);
-            return s;
+            return "" + Convert.ToChar(bs[20]) + Convert.ToChar(bs[21]) + Convert.ToChar(bs[22]) + Convert.ToChar(bs[23]);
         }
         public int Data_Time_YY()
         {
@@ -69,13 +65,11 @@ namespace Adaptive_ICC_profile
         }
         public String Profile_file_signature()
         {
-            String s = "" + Convert.ToChar(bs[36]) + Convert.ToChar(bs[37]) + Convert.ToChar(bs[38]) + Convert.ToChar(bs[39]);
-            return s;
+            return "" + Convert.ToChar(bs[36]) + Convert.ToChar(bs[37]) + Convert.ToChar(bs[38]) + Convert.ToChar(bs[39]);
         }
         public String Primary_Platform()
         {
-            string s = "" + Convert.ToChar(bs[40]) + Convert.ToChar(bs[41]) + Convert.ToChar(bs[42]) + Convert.ToChar(bs[43]);
-            return s;
+            return "" + Convert.ToChar(bs[40]) + Convert.ToChar(bs[41]) + Convert.ToChar(bs[42]) + Convert.ToChar(bs[43]);
         }
         public UInt32 Profile_flags()//Uint32
         {
@@ -83,13 +77,11 @@ namespace Adaptive_ICC_profile
         }
         public String Device_manufacture()
         {
-            string s = "" + Convert.ToChar(bs[48]) + Convert.ToChar(bs[49]) + Convert.ToChar(bs[50]) + Convert.ToChar(bs[51]);
-            return s;
+            return "" + Convert.ToChar(bs[48]) + Convert.ToChar(bs[49]) + Convert.ToChar(bs[50]) + Convert.ToChar(bs[51]);
         }
         public String Device_model()
         {
-            string s = "" + Convert.ToChar(bs[52]) + Convert.ToChar(bs[53]) + Convert.ToChar(bs[54]) + Convert.ToChar(bs[55]);
-            return s;
+            return "" + Convert.ToChar(bs[52]) + Convert.ToChar(bs[53]) + Convert.ToChar(bs[54]) + Convert.ToChar(bs[55]);
         }
         public Byte Device_attribute_1()//Uint8
         {
@@ -117,8 +109,7 @@ namespace Adaptive_ICC_profile
 
         public String Profile_creator()
         {
-            string s = "" + Convert.ToChar(bs[80]) + Convert.ToChar(bs[81]) + Convert.ToChar(bs[82]) + Convert.ToChar(bs[83]);
-            return s;
+            return "" + Convert.ToChar(bs[80]) + Convert.ToChar(bs[81]) + Convert.ToChar(bs[82]) + Convert.ToChar(bs[83]);
         }
         public UInt32 Profile_ID1()//Uint32
         {
@@ -308,8 +299,7 @@ namespace Adaptive_ICC_profile
                 if (TagSignature()[j] == "dmdd")
                 {
                     int o = 12;
-                    int CharTextSize = 0;
-                    CharTextSize = bs[(int)(TagOffset()[j]) + 11];
+                    int CharTextSize = bs[(int)(TagOffset()[j]) + 11];
                     for (int i = 0; i < CharTextSize; i++)
                     {
                         s += (Char)bs[(int)(TagOffset()[j] + i + o)];
@@ -326,8 +316,7 @@ namespace Adaptive_ICC_profile
                 if (TagSignature()[j] == "cprt")
                 {
                     int o = 8;
-                    int CharTextSize = 0;
-                    CharTextSize = (int)TagSize()[j] - 8;
+                    int CharTextSize = (int)TagSize()[j] - 8;
                     for (int i = 0; i < CharTextSize; i++)
                     {
                         s += (Char)bs[(int)(TagOffset()[j] + i + o)];
@@ -340,18 +329,18 @@ namespace Adaptive_ICC_profile
         public MHC2 Mhc2tag()
         {
             MHC2 mhc2Value = new MHC2();
-            hex2float32 pow2 = new hex2float32();
-            hex2int32 pow3 = new hex2int32();
-            pow2.bs = bs;
-            pow3.bs = bs;
+            hex2float32 fixedReader = new hex2float32();
+            hex2int32 intReader = new hex2int32();
+            fixedReader.bs = bs;
+            intReader.bs = bs;
             for (int j = 0; j < TagCount(); j++)
             {
                 if (TagSignature()[j] == "MHC2")
                 {
-                    pow2.num1 = TagOffset()[j] + 12;
-                    mhc2Value.MinLuminance = pow2.output();
-                    pow2.num1 = TagOffset()[j] + 16;
-                    mhc2Value.MaxLuminance = pow2.output();
+                    fixedReader.num1 = TagOffset()[j] + 12;
+                    mhc2Value.MinLuminance = fixedReader.output();
+                    fixedReader.num1 = TagOffset()[j] + 16;
+                    mhc2Value.MaxLuminance = fixedReader.output();
                     float[,] MHC2CSmatrix = new float[4, 3];
                     for (int rgb = 0; rgb < 4; rgb++)
                     {
@@ -359,12 +348,12 @@ namespace Adaptive_ICC_profile
                         {
                             // The matrix offset is read from tag offset + 20 and is relative to
                             // the tag's start.
-                            pow3.num1 = TagOffset()[j] + 20;
-                            UInt32 pow3_c = (UInt32)pow3.output();
+                            intReader.num1 = TagOffset()[j] + 20;
+                            UInt32 matrixOffset = (UInt32)intReader.output();
                             // The matrix is stored row-major in XYZ order (xyz * 4 + rgb), and the
                             // result is transposed into [rgb, xyz].
-                            pow2.num1 = TagOffset()[j] + pow3_c + (UInt32)((xyz * 4 + rgb) * 4);
-                            MHC2CSmatrix[rgb, xyz] = pow2.output();
+                            fixedReader.num1 = TagOffset()[j] + matrixOffset + (UInt32)((xyz * 4 + rgb) * 4);
+                            MHC2CSmatrix[rgb, xyz] = fixedReader.output();
                         }
                         mhc2Value.CSmatrix = MHC2CSmatrix;
                     }

@@ -23,29 +23,29 @@ namespace Adaptive_ICC_profile
         public float RX33 { get; set; }
         public float gamma { get; set; }
 
-        public float R() //ok
+        public float R()
         {
             // iR is a float, so 255 / 0xFF is float division and gives exactly 1.
             return ((float)Math.Pow(iR / 0xFF, gamma));
         }
-        public float G() //ok
+        public float G()
         {
             return ((float)Math.Pow(iG / 0xFF, gamma));
         }
-        public float B() //ok
+        public float B()
         {
             return ((float)Math.Pow(iB / 0xFF, gamma));
         }
 
-        public float X()//ok
+        public float X()
         {
             return (RX11 * R() + RX12 * G() + RX13 * B());
         }
-        public float Y()//ok
+        public float Y()
         {
             return (RX21 * R() + RX22 * G() + RX23 * B());
         }
-        public float Z()//ok
+        public float Z()
         {
             return (RX31 * R() + RX32 * G() + RX33 * B());
         }
@@ -54,13 +54,13 @@ namespace Adaptive_ICC_profile
         /// <summary>
         /// Black gives 0 / 0 = NaN, which is reported as 0.
         /// </summary>
-        public float sx()//ok
+        public float sx()
         {
             float data = X() / (X() + Y() + Z());
             if (float.IsNaN(data)) data = 0;
             return data;
         }
-        public float sy()//ok
+        public float sy()
         {
             float data = Y() / (X() + Y() + Z());
             if (float.IsNaN(data)) data = 0;

@@ -28,10 +28,7 @@ namespace icm_cover
         /// </summary>
         public static byte[,] EDID_byte_bios()//讀取EDID
         {
-            Adaptive_ICC_profile.EDID_READ2 ER =
-            new Adaptive_ICC_profile.EDID_READ2();
-            
-            return ER.EdidBlock();
+            return new Adaptive_ICC_profile.EDID_READ2().EdidBlock();
         }
 
         /// <summary>
@@ -60,27 +57,23 @@ namespace icm_cover
         /// </summary>
         public static byte[] ApplyIcc(byte[] ICCdata, float[,] nXYZ, float gamma)//套用ICC
         {
-            byte[] ICCdataApply;
             Adaptive_ICC_profile.ICC_String2Binary ISB = new Adaptive_ICC_profile.ICC_String2Binary
             {
                 bs = ICCdata,
                 XYZ = nXYZ,
             };
             ISB.TRC = new float[3]{ gamma,gamma,gamma};
-            ICCdataApply = ISB.cs();
-            return ICCdataApply;
+            return ISB.cs();
         }
 
         public byte[] ApplyMHC2Gain(byte[] ICCdata, double[] gain)
         {
-            byte[] ICCdataApply;
-            Adaptive_ICC_profile.ICC_String2BinaryMHC2Gain ISB2 = new Adaptive_ICC_profile.ICC_String2BinaryMHC2Gain
+            Adaptive_ICC_profile.ICC_String2BinaryMHC2Gain ISB = new Adaptive_ICC_profile.ICC_String2BinaryMHC2Gain
             {
                 bs = ICCdata,
                 Gain = gain,
             };
-            ICCdataApply = ISB2.cs();
-            return ICCdataApply;
+            return ISB.cs();
         }
         
 
@@ -108,8 +101,8 @@ namespace icm_cover
             new Adaptive_ICC_profile.XYZ_RGB_EOTF2084();
             Adaptive_ICC_profile.ICC_Binary2StringMHC2Gain ISB = new Adaptive_ICC_profile.ICC_Binary2StringMHC2Gain
             { bs = IccData };
-            Adaptive_ICC_profile.MHC2GAIN R_G = new Adaptive_ICC_profile.MHC2GAIN();
-            Adaptive_ICC_profile.MHC2WGAIN G_2 = new Adaptive_ICC_profile.MHC2WGAIN();
+            Adaptive_ICC_profile.MHC2GAIN gain = new Adaptive_ICC_profile.MHC2GAIN();
+            Adaptive_ICC_profile.MHC2WGAIN gainTag = new Adaptive_ICC_profile.MHC2WGAIN();
 
             RGB.XR11 = Mx.XR11();
             RGB.XR12 = Mx.XR12();
@@ -130,21 +123,21 @@ namespace icm_cover
             RGB.Y = XYZ.Y;
             RGB.Z = XYZ.Z();
 
-            R_G.CR = (float)RGB.IGR();
-            R_G.CG = (float)RGB.IGG();
-            R_G.CB = (float)RGB.IGB();
-            G_2.Gain = new double[3] { R_G.R_gain(), R_G.G_gain(), R_G.B_gain() };
-            return G_2.Gain;
+            gain.CR = (float)RGB.IGR();
+            gain.CG = (float)RGB.IGG();
+            gain.CB = (float)RGB.IGB();
+            gainTag.Gain = new double[3] { gain.R_gain(), gain.G_gain(), gain.B_gain() };
+            return gainTag.Gain;
         }
 
         /// <summary>
         /// Flattens the grid in row-major order, so block 0 takes raw[0..255] and the offsets used
         /// by EDID_TRAN fall inside it.
         /// </summary>
-        private static EDID_TRAN EDIDtransform(byte[,] dd)
+        private static EDID_TRAN EDIDtransform(byte[,] grid)
         {
-            EDID_TRAN ABCD = new EDID_TRAN();
-            ABCD.raw = dd.Cast<byte>().ToArray(); return ABCD;
+            EDID_TRAN edid = new EDID_TRAN();
+            edid.raw = grid.Cast<byte>().ToArray(); return edid;
         }
 
         /// <summary>
@@ -162,8 +155,8 @@ namespace icm_cover
                 Gy = e1.Green_y(),
                 Bx = e1.Blue_x(),
                 By = e1.Blue_y(),
-                Wx = (float)0.3457,//歐洲線
-                Wy = (float)0.3585,//歐洲線
+                Wx = 0.3457f,//歐洲線
+                Wy = 0.3585f,//歐洲線
                 gamma = e1.Display_Gamma(),
             };
             return Mx;
@@ -175,44 +168,44 @@ namespace icm_cover
         /// </summary>
         private static float[,] xy2XYZ(Adaptive_ICC_profile.Color_space_info a1, EDID_TRAN e1)
         {
-            Adaptive_ICC_profile.RGB_xyY xy2XYZ_1 =
+            Adaptive_ICC_profile.RGB_xyY rgb =
             new Adaptive_ICC_profile.RGB_xyY();
             float[,] X2YZ = new float[5, 3];
 
-            xy2XYZ_1.RX11 = a1.RX11();
-            xy2XYZ_1.RX12 = a1.RX12();
-            xy2XYZ_1.RX13 = a1.RX13();
-            xy2XYZ_1.RX21 = a1.RX21();
-            xy2XYZ_1.RX22 = a1.RX22();
-            xy2XYZ_1.RX23 = a1.RX23();
-            xy2XYZ_1.RX31 = a1.RX31();
-            xy2XYZ_1.RX32 = a1.RX32();
-            xy2XYZ_1.RX33 = a1.RX33();
+            rgb.RX11 = a1.RX11();
+            rgb.RX12 = a1.RX12();
+            rgb.RX13 = a1.RX13();
+            rgb.RX21 = a1.RX21();
+            rgb.RX22 = a1.RX22();
+            rgb.RX23 = a1.RX23();
+            rgb.RX31 = a1.RX31();
+            rgb.RX32 = a1.RX32();
+            rgb.RX33 = a1.RX33();
 
-            xy2XYZ_1.gamma = a1.gamma;
+            rgb.gamma = a1.gamma;
 
             // With full drive on one channel, R() is 1 for any gamma, so the row equals that
             // primary's matrix column.
-            xy2XYZ_1.iR = 255;
-            xy2XYZ_1.iG = 0;
-            xy2XYZ_1.iB = 0;
-            X2YZ[0, 0] = xy2XYZ_1.X();
-            X2YZ[0, 1] = xy2XYZ_1.Y();
-            X2YZ[0, 2] = xy2XYZ_1.Z();
+            rgb.iR = 255;
+            rgb.iG = 0;
+            rgb.iB = 0;
+            X2YZ[0, 0] = rgb.X();
+            X2YZ[0, 1] = rgb.Y();
+            X2YZ[0, 2] = rgb.Z();
 
-            xy2XYZ_1.iR = 0;
-            xy2XYZ_1.iG = 255;
-            xy2XYZ_1.iB = 0;
-            X2YZ[1, 0] = xy2XYZ_1.X();
-            X2YZ[1, 1] = xy2XYZ_1.Y();
-            X2YZ[1, 2] = xy2XYZ_1.Z();
+            rgb.iR = 0;
+            rgb.iG = 255;
+            rgb.iB = 0;
+            X2YZ[1, 0] = rgb.X();
+            X2YZ[1, 1] = rgb.Y();
+            X2YZ[1, 2] = rgb.Z();
 
-            xy2XYZ_1.iR = 0;
-            xy2XYZ_1.iG = 0;
-            xy2XYZ_1.iB = 255;
-            X2YZ[2, 0] = xy2XYZ_1.X();
-            X2YZ[2, 1] = xy2XYZ_1.Y();
-            X2YZ[2, 2] = xy2XYZ_1.Z();
+            rgb.iR = 0;
+            rgb.iG = 0;
+            rgb.iB = 255;
+            X2YZ[2, 0] = rgb.X();
+            X2YZ[2, 1] = rgb.Y();
+            X2YZ[2, 2] = rgb.Z();
 
             // A zero White_y gives infinite values here; check() only runs later, at save time.
             float x = e1.White_x();
@@ -224,12 +217,12 @@ namespace icm_cover
             X2YZ[3, 2] = (1 - x - y) / y;
 
             // Zero input gives pow(0, gamma) = 0 for any positive gamma, so black is all zeros.
-            xy2XYZ_1.iR = 0;
-            xy2XYZ_1.iG = 0;
-            xy2XYZ_1.iB = 0;
-            X2YZ[4, 0] = xy2XYZ_1.X();
-            X2YZ[4, 1] = xy2XYZ_1.Y();
-            X2YZ[4, 2] = xy2XYZ_1.Z();
+            rgb.iR = 0;
+            rgb.iG = 0;
+            rgb.iB = 0;
+            X2YZ[4, 0] = rgb.X();
+            X2YZ[4, 1] = rgb.Y();
+            X2YZ[4, 2] = rgb.Z();
 
             return X2YZ;
         }
@@ -242,11 +235,11 @@ namespace icm_cover
         {
             try
             {
-                string filename2 = System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
-                filename2 = filename2 + @"configs\ColorManager\template.icm";
-                if (File.Exists(filename2))
+                string templatePath = System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+                templatePath = templatePath + @"configs\ColorManager\template.icm";
+                if (File.Exists(templatePath))
                 {
-                    return Program.ReadBi(filename2);//第一種方式
+                    return Program.ReadBi(templatePath);//第一種方式
                 }
                 return null;
             }
@@ -268,16 +261,13 @@ namespace icm_cover
                 string CurrentDir = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @"configs\ColorManager";
                 System.IO.Directory.CreateDirectory(CurrentDir);//如果de不存在他會去創一個新的
                 string filename = CurrentDir + @"\sRGB_110.icm";
-                // The profile file itself: an existing profile is made writable before the write
-                // and read-only again after it.
-                string ReadDataPath = filename;
-
-
-                if (File.Exists(ReadDataPath))//🔓
+                // An existing profile is made writable before the write and read-only again after
+                // it.
+                if (File.Exists(filename))//🔓
                 {
-                    FileAttributes attributes1 = File.GetAttributes(ReadDataPath);
+                    FileAttributes attributes1 = File.GetAttributes(filename);
                     attributes1 = attributes1 & ~FileAttributes.ReadOnly;
-                    File.SetAttributes(ReadDataPath, attributes1);
+                    File.SetAttributes(filename, attributes1);
                 }
 
                 // FileMode.Create truncates any existing profile, so a shorter output leaves no
@@ -286,11 +276,11 @@ namespace icm_cover
                 fs.Write(IccData, 0, IccData.Length);
                 fs.Close();
 
-                if (File.Exists(ReadDataPath))//🔒
+                if (File.Exists(filename))//🔒
                 {
-                    FileAttributes attributes2 = File.GetAttributes(ReadDataPath);
+                    FileAttributes attributes2 = File.GetAttributes(filename);
                     attributes2 = attributes2 | FileAttributes.ReadOnly;
-                    File.SetAttributes(ReadDataPath, attributes2);
+                    File.SetAttributes(filename, attributes2);
                 }
             
             }

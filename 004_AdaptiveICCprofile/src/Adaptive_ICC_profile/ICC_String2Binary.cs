@@ -15,24 +15,23 @@ namespace Adaptive_ICC_profile
         {
             // The returned array is bs itself, not a copy, so every write below also changes bs,
             // and the caller's array changes with it.
-            byte[] b = new byte[bs.Length];
-            b = bs;
+            byte[] b = bs;
             // Each tag-table entry is 12 bytes starting at byte 132: a 4-byte signature, a 4-byte
             // offset and a 4-byte size, all big-endian.
             for (int i = 0; i < TagCount(); i++)
             {
                 // 8 means the tag is not one this method writes, and neither branch below touches
                 // it. Values 0–4 select a row of XYZ, and 5–7 select an entry of TRC.
-                int Corlor = 8;
-                if (TagSignature()[i] == "rXYZ") { Corlor = 0; }
-                if (TagSignature()[i] == "gXYZ") { Corlor = 1; }
-                if (TagSignature()[i] == "bXYZ") { Corlor = 2; }
-                if (TagSignature()[i] == "wtpt") { Corlor = 3; }
-                if (TagSignature()[i] == "bkpt") { Corlor = 4; }
-                if (TagSignature()[i] == "rTRC") { Corlor = 5; }
-                if (TagSignature()[i] == "gTRC") { Corlor = 6; }
-                if (TagSignature()[i] == "bTRC") { Corlor = 7; }
-                if (Corlor < 5)
+                int color = 8;
+                if (TagSignature()[i] == "rXYZ") { color = 0; }
+                if (TagSignature()[i] == "gXYZ") { color = 1; }
+                if (TagSignature()[i] == "bXYZ") { color = 2; }
+                if (TagSignature()[i] == "wtpt") { color = 3; }
+                if (TagSignature()[i] == "bkpt") { color = 4; }
+                if (TagSignature()[i] == "rTRC") { color = 5; }
+                if (TagSignature()[i] == "gTRC") { color = 6; }
+                if (TagSignature()[i] == "bTRC") { color = 7; }
+                if (color < 5)
                 {
 
                     // An XYZ tag's values start 8 bytes into the tag, as three 4-byte signed 16.16
@@ -43,16 +42,16 @@ namespace Adaptive_ICC_profile
                         // stored in two's-complement form. hex2float32 undoes this by subtracting
                         // 65536 from anything at or above 32768. This also changes the XYZ array
                         // in place.
-                        if (XYZ[Corlor, j] < 0) { XYZ[Corlor, j] += 65536; }//負の値の場合補正＋65536
+                        if (XYZ[color, j] < 0) { XYZ[color, j] += 65536; }//負の値の場合補正＋65536
                         // Bytes 8–9 take the integer part, high byte first. Bytes 10–11 take the
                         // fraction in 1/256 and 1/65536 steps.
-                        b[TagOffset()[i] + j * 4 + 8] = (byte)(XYZ[Corlor, j] / 256);
-                        b[TagOffset()[i] + j * 4 + 9] = (byte)(XYZ[Corlor, j] % 256);
-                        b[TagOffset()[i] + j * 4 + 10] = (byte)(XYZ[Corlor, j] * 256 % 256);
-                        b[TagOffset()[i] + j * 4 + 11] = (byte)(XYZ[Corlor, j] * 65536 % 256);
+                        b[TagOffset()[i] + j * 4 + 8] = (byte)(XYZ[color, j] / 256);
+                        b[TagOffset()[i] + j * 4 + 9] = (byte)(XYZ[color, j] % 256);
+                        b[TagOffset()[i] + j * 4 + 10] = (byte)(XYZ[color, j] * 256 % 256);
+                        b[TagOffset()[i] + j * 4 + 11] = (byte)(XYZ[color, j] * 65536 % 256);
                     }
                 }
-                if (Corlor >= 5 && Corlor < 8)
+                if (color >= 5 && color < 8)
                 {
                     // Byte 11 is the low byte of the curve's entry count at bytes 8–11. Only a
                     // count of 1 is written, meaning a single gamma value. Sampled curves are left
@@ -62,8 +61,8 @@ namespace Adaptive_ICC_profile
                         // The gamma is stored as 8.8 fixed point: the integer in byte 12 and the
                         // fraction times 256 in byte 13. For example, 2.2 gives bytes 2 and 51,
                         // which read back as 2 + 51/256 ≈ 2.199.
-                        b[TagOffset()[i] + 12] = (byte)(TRC[Corlor - 5]);
-                        b[TagOffset()[i] + 13] = (byte)(TRC[Corlor - 5] * 256 % 256);
+                        b[TagOffset()[i] + 12] = (byte)(TRC[color - 5]);
+                        b[TagOffset()[i] + 13] = (byte)(TRC[color - 5] * 256 % 256);
                     }
                 }
 
@@ -224,35 +223,29 @@ namespace Adaptive_ICC_profile
         {
             // The result is about 1.0001 for the largest channel and smaller for the others. A max
             // of 0 gives NaN.
-            float R_gain = (float)(Math.Pow((float)(CR / CRGB_max()), 1 / gamma) + 0.0001);
-            return R_gain;
+            return (float)(Math.Pow((float)(CR / CRGB_max()), 1 / gamma) + 0.0001);
         }
         public float G_gain()
         {
-            float G_gain = (float)(Math.Pow((float)(CG / CRGB_max()), 1 / gamma) + 0.0001);
-            return G_gain;
+            return (float)(Math.Pow((float)(CG / CRGB_max()), 1 / gamma) + 0.0001);
         }
         public float B_gain()
         {
-            float B_gain = (float)(Math.Pow((float)(CB / CRGB_max()), 1 / gamma) + 0.0001);
-            return B_gain;
+            return (float)(Math.Pow((float)(CB / CRGB_max()), 1 / gamma) + 0.0001);
         }
         public int R_gain_hex()
         {
             // The gain is scaled by 256 as 8.8 fixed point. For example, 1.0001 × 256 truncates to
             // 256.
-            int R_gain_hex = (int)(R_gain() * 256);
-            return R_gain_hex;
+            return (int)(R_gain() * 256);
         }
         public int G_gain_hex()
         {
-            int G_gain_hex = (int)(G_gain() * 256);
-            return G_gain_hex;
+            return (int)(G_gain() * 256);
         }
         public int B_gain_hex()
         {
-            int B_gain_hex = (int)(B_gain() * 256);
-            return B_gain_hex;
+            return (int)(B_gain() * 256);
         }
     }
     public class ICC_Binary2StringMHC2Gain
@@ -315,20 +308,20 @@ namespace Adaptive_ICC_profile
         {
             MHC2WGAIN mhc2tag = new MHC2WGAIN();
 
-            hex2float32 num = new hex2float32();
-            hex2int32 num2 = new hex2int32();
-            num.bs = bs;
-            num2.bs = bs;
+            hex2float32 fixedReader = new hex2float32();
+            hex2int32 intReader = new hex2int32();
+            fixedReader.bs = bs;
+            intReader.bs = bs;
             for (int i = 0; i < TagCount(); i++)
             {
                 if (TagSignature()[i] == "MHC2")
                 {
                     // Within the MHC2 tag, the minimum luminance is at +12 and the maximum at +16,
                     // both as 16.16 values.
-                    num.num1 = TagOffset()[i] + 12;
-                    mhc2tag.MinLuminance = num.output();
-                    num.num1 = TagOffset()[i] + 16;
-                    mhc2tag.MaxLuminance = num.output();
+                    fixedReader.num1 = TagOffset()[i] + 12;
+                    mhc2tag.MinLuminance = fixedReader.output();
+                    fixedReader.num1 = TagOffset()[i] + 16;
+                    mhc2tag.MaxLuminance = fixedReader.output();
 
                     float[,] CSM = new float[4, 3];
                     for (int l = 0; l < 4; l++)
@@ -336,13 +329,13 @@ namespace Adaptive_ICC_profile
                         for (int m = 0; m < 3; m++)
                         {
                             //オフセット位置取得
-                            num2.num1 = TagOffset()[i] + 20;
-                            uint Offset = (uint)num2.output();
+                            intReader.num1 = TagOffset()[i] + 20;
+                            uint Offset = (uint)intReader.output();
 
                             // The matrix is stored as 3 rows of 4 values, row by row. Placing each
                             // value at [l, m] transposes it into a 4×3 array.
-                            num.num1 = (uint)(TagOffset()[i] + Offset + ((m * 4) + l) * 4);
-                            CSM[l, m] = num.output();
+                            fixedReader.num1 = (uint)(TagOffset()[i] + Offset + ((m * 4) + l) * 4);
+                            CSM[l, m] = fixedReader.output();
                         }
                         mhc2tag.CSmatrix = CSM;
                     }
@@ -351,10 +344,10 @@ namespace Adaptive_ICC_profile
                     for (int k = 0; k < 3; k++)
                     {
                         // R,G,B各tagオフセットを取得
-                        num2.num1 = TagOffset()[i] + 24 + (uint)k * 4;
-                        uint tOffset = (uint)num2.output();
-                        num.num1 = TagOffset()[i] + tOffset + 12;
-                        GAIN[k] = num.output();
+                        intReader.num1 = TagOffset()[i] + 24 + (uint)k * 4;
+                        uint tOffset = (uint)intReader.output();
+                        fixedReader.num1 = TagOffset()[i] + tOffset + 12;
+                        GAIN[k] = fixedReader.output();
                     }
                     // If there are several MHC2 tags, the last one wins. If there are none,
                     // CSmatrix and Gain stay null and the luminances stay 0.
@@ -373,10 +366,9 @@ namespace Adaptive_ICC_profile
         //MHC2タグのR,G,B各tagにガインを書き込みます。
         public byte[] cs()
         {
-            byte[] b = new byte[bs.Length];
             // As in the other cs(), b is bs itself, so offsets read from bs already include
             // earlier writes.
-            b = bs;
+            byte[] b = bs;
             for (int i = 0; i < TagCount(); i++)
             {
                 if (TagSignature()[i] == "MHC2")
