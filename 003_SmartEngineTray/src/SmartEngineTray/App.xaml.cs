@@ -85,7 +85,7 @@ namespace SmartEngineTray
 			return bHasServ;
 		}
 
-		private int GetLocalMachineRegValue()
+		private int GetITSModeRegValue()
 		{
 			int mode = -1;
 			int bit = -1;
@@ -194,12 +194,12 @@ namespace SmartEngineTray
 		private System.Drawing.Icon GetITSStatus()
 		{
 
-			int value = GetLocalMachineRegValue();
+			int value = GetITSModeRegValue();
 			System.Drawing.Icon status;
 			try
 			{
 
-				LogHelper.WriteLog(string.Format("GetLocalMachineRegValue = {0}", value));
+				LogHelper.WriteLog(string.Format("GetITSModeRegValue = {0}", value));
 
 				// Registry mode numbers: 1 equi, 3 beast, 4 geek, anything else auto. The F1001
 				// message maps beast from 2 instead, so the two sources do not share numbering.
