@@ -19,23 +19,23 @@ namespace PluginAPI
         /// declared Cdecl, so the native build must use the same convention or the stack is
         /// unbalanced.
         /// </summary>
-        [DllImport(WrapPlugin, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("WrapPlugin.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern int Initialize([In][MarshalAs(UnmanagedType.LPTStr)] string module);
 
-        [DllImport(WrapPlugin, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("WrapPlugin.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern int IsEvritraSignature([In][MarshalAs(UnmanagedType.LPTStr)] string strAppPath);
 
         /// <summary>
         /// The StringBuilder's capacity must be at least len, since the native side writes into
         /// that buffer.
         /// </summary>
-        [DllImport(WrapPlugin, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("WrapPlugin.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern int GetAppChannel(StringBuilder ret, int len);
 
-        [DllImport(WrapPlugin, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("WrapPlugin.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int GetMemoryRatio();
 
-        [DllImport(WrapPlugin, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("WrapPlugin.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern int GetMachineType(StringBuilder buff, int buff_len);
 
         [DllImport("kernel32.dll", SetLastError = true)]
